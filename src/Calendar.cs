@@ -13,7 +13,7 @@ namespace MySportsPlugin
 	/// </summary>
 	public class Calendar : GUIWindow
 	{
-		public static SportsDBAPI api = new SportsDBAPI();
+		public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 		public int Day = DateTime.Now.Day;
 		public int Month = DateTime.Now.Month;
 		public int Year = DateTime.Now.Year;
@@ -94,7 +94,7 @@ namespace MySportsPlugin
 				var currEvent = EventList.SelectedListItem.AlbumInfoTag as SportsDBAPI.Event;
 				MySportsPlugin.LevelName = "EventDetails";
 				EventDetails _event = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
-				_event.Event = currEvent;
+				EventDetails.Event = currEvent;
 				_event.EventId = currEvent.idEvent;
 				GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
 			}

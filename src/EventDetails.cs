@@ -12,7 +12,7 @@ namespace MySportsPlugin
     /// Detail screen for one match. The caller must set Event before the window opens; every load
     /// step reads it without a null check.
     /// </summary>
-    public class EventDetails : GUIWindow
+    public abstract class EventDetails : GUIWindow
     {
         [SkinControlAttribute(52)]
         protected GUIImage HomeThumb = null;
@@ -23,15 +23,37 @@ namespace MySportsPlugin
         [SkinControlAttribute(55)]
         protected GUIListControl AwayEvents = null;
 
-        public Event Event;
+        public static Event Event;
         public string EventId = string.Empty;
-        public static SportsDBAPI api = new SportsDBAPI();
+        public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 
         /// <summary>
         /// Season text for display, built from Event.strSeason by ConvertSeason, so it needs Event
         /// set and a season of at least four characters.
         /// </summary>
         public string PrettySeason { get { return ConvertSeason(Event.strSeason); } }
+
+        public enum EventType
+        {
+            Football,
+            TwoTeamGeneral,
+            Racing,
+            MultiTeamGeneral
+        }
+
+        /// <summary>
+        /// The layout of the shared Event: Soccer is Football, Motorsport is Racing, any other sport
+        /// with an away team is TwoTeamGeneral, else MultiTeamGeneral.
+        /// </summary>
+        public static EventType CurrentType
+        {
+            get
+            {
+                if (Event.strSport == "Soccer") return EventType.Football;
+                if (Event.strSport == "Motorsport") return EventType.Racing;
+                return !string.IsNullOrEmpty(Event.strAwayTeam) ? EventType.TwoTeamGeneral : EventType.MultiTeamGeneral;
+            }
+        }
 
 
         public EventDetails()
@@ -78,7 +100,7 @@ namespace MySportsPlugin
             LoadEvents();
 
 
-            var api = new SportsDBAPI();
+            var api = new SportsDBAPI.SportsDBAPI();
 
             // Badges are only looked up when the home team id is present; the away id is assumed
             // present with it and must be numeric, or Convert.ToInt32 throws.

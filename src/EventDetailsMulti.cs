@@ -26,7 +26,7 @@ namespace MySportsPlugin
     [SkinControlAttribute(86)]
     protected GUIButtonControl EnableMap = null;
 
-    public static SportsDBAPI api = new SportsDBAPI();
+    public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
     public string PrettySeason
     {
       get
@@ -79,7 +79,7 @@ namespace MySportsPlugin
     {
       ClearSkinProperties();
 
-      SportsDBAPI api = new SportsDBAPI();
+      SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 
       // Get the event description
       if (!string.IsNullOrEmpty(this.Event.strDescriptionEN))

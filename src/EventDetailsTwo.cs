@@ -27,7 +27,7 @@ namespace MySportsPlugin
     /// <summary>
     /// A local api in OnPageLoad shadows this static instance; only OnClicked uses this one.
     /// </summary>
-    public static SportsDBAPI api = new SportsDBAPI();
+    public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
     public string PrettySeason
     {
       get
@@ -86,7 +86,7 @@ namespace MySportsPlugin
       // lacks a field.
       ClearSkinProperties();
 
-      SportsDBAPI api = new SportsDBAPI();
+      SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 
       // Get the event description
       if (!string.IsNullOrEmpty(this.Event.strDescriptionEN))
@@ -273,7 +273,7 @@ namespace MySportsPlugin
         }
       }
 
-      base.OnClicked(controlId, control, actionType);
+      // The base EventDetails would search the same lists again and open the player page twice.
     }
 
     public override void OnAction(MediaPortal.GUI.Library.Action action)

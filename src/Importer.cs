@@ -32,7 +32,7 @@ namespace MySportsPlugin
         public static SportsDatabase db = new SportsDatabase();
         public static List<EventFile> eFiles = new List<EventFile>();
 
-        public static SportsDBAPI api = new SportsDBAPI();
+        public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
         public static BackgroundWorker ImporterWorker = null;
 
         #endregion
@@ -388,7 +388,7 @@ namespace MySportsPlugin
                 {
                     //Show Event Details
                     var details = (EventDetails)GUIWindowManager.GetWindow(87356);
-                    details.Event = api.LookupEvent(Convert.ToInt32(ef.idEvent));
+                    EventDetails.Event = api.LookupEvent(Convert.ToInt32(ef.idEvent));
                     details.EventId = ef.idEvent;
                     GUIWindowManager.ActivateWindow(87356);
                 }

@@ -15,7 +15,7 @@ namespace MySportsPlugin
 	/// </summary>
 	public class LeagueDetails : GUIWindow
 	{
-		public static SportsDBAPI api = new SportsDBAPI();
+		public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 		public SportsDBAPI.League league = new SportsDBAPI.League(); //used to save SelectedLeague
 		public string LeagueId = string.Empty;
 		public string View = string.Empty;
@@ -255,7 +255,7 @@ namespace MySportsPlugin
 						{
 							MySportsPlugin.LevelName = "EventDetails";
 							EventDetails _event = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
-							_event.Event = currEvent;
+							EventDetails.Event = currEvent;
 							_event.EventId = currEvent.idEvent;
 							GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
 						}

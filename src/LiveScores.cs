@@ -36,7 +36,7 @@ namespace MySportsPlugin
             ScoresList.Clear();
 
 
-            var api = new SportsDBAPI();
+            var api = new SportsDBAPI.SportsDBAPI();
             var scores = api.GetLiveScores();
 
             // With no live matches the user gets a notice and is sent back, and the list is never

@@ -23,7 +23,7 @@ namespace MySportsPlugin
         /// instance of this window and survive page reloads.
         /// </summary>
         public static SportsDatabase db = new SportsDatabase();
-        public static SportsDBAPI api = new SportsDBAPI();
+        public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
         /// <summary>
         /// Keyed by file so the playback-ended handler can find the entry by file name and flag it
         /// watched.
@@ -168,7 +168,7 @@ namespace MySportsPlugin
                         break;
                     case "Event Details":
                         EventDetails ed = (EventDetails)GUIWindowManager.GetWindow(87356);
-                        ed.Event = e;
+                        EventDetails.Event = e;
                         ed.EventId = e.idEvent;
                         GUIWindowManager.ActivateWindow(87356);
                         break;

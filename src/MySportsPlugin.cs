@@ -33,7 +33,7 @@ namespace MySportsPlugin
       Directory = 1
     }
 
-    public SportsDBAPI api = new SportsDBAPI();
+    public SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
     public SportsDatabase db = new SportsDatabase();
     /// <summary>
     /// Level names double as favourite table suffixes ("Favourite" + LevelName), so "Sports",
@@ -365,9 +365,9 @@ namespace MySportsPlugin
         }
       }
 
-      // Dashboard view acts on any click, not just item selection, and uses the currently selected
-      // facade item.
-      if (CurrentView == View.Dashboard)
+      // Dashboard view acts on any click on the facade, not just item selection, and uses the
+      // currently selected facade item.
+      if (CurrentView == View.Dashboard && controlId == Facade.GetID)
       {
         switch (LevelName)
         {

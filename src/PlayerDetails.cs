@@ -21,7 +21,7 @@ namespace MySportsPlugin
         [SkinControlAttribute(17)] protected GUIButtonControl Table = null;
         [SkinControlAttribute(18)] protected GUIListControl EventsList = null;
 
-        public static SportsDBAPI api = new SportsDBAPI();
+        public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
         /// <summary>
         /// Static, so a new worker replaces the previous one each time the page loads.
         /// </summary>
@@ -123,7 +123,7 @@ namespace MySportsPlugin
                     Event e = EventsList.SelectedListItem.AlbumInfoTag as Event;
                     MySportsPlugin.LevelName = "EventDetails";
                     EventDetails ed = (EventDetails)GUIWindowManager.GetWindow(87356);
-                    ed.Event = e;
+                    EventDetails.Event = e;
                     ed.EventId = e.idEvent;
                     GUIWindowManager.ActivateWindow(87356);
                 }

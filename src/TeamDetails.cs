@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Er.Extensions;
 using MediaPortal.Dialogs;
 using MediaPortal.GUI.Library;
 using MediaPortal.Player;
@@ -237,7 +236,7 @@ namespace MySportsPlugin
                             // Event and EventId are set before ActivateWindow so the event page
                             // has them when it loads.
                             EventDetails df = (EventDetails)GUIWindowManager.GetWindow(87356);
-                            df.Event = selectedEvent;
+                            EventDetails.Event = selectedEvent;
                             df.EventId = selectedEvent.idEvent;
                             GUIWindowManager.ActivateWindow(87356);
                         }
