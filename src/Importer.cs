@@ -124,7 +124,7 @@ namespace MySportsPlugin
             {
                 var parser = new FileParser();
                 ef.options = new List<SportsDBAPI.Event>();
-                var match = parser.MatchFile(ef.FileName);
+                var match = parser.MatchFile(Path.GetFileNameWithoutExtension(ef.FileName));
 
                 if (match != null)
                 {
@@ -234,8 +234,8 @@ namespace MySportsPlugin
                     {
                         var filename = new FileInfo(file).Name;
                         // Known files are matched by name only. A file whose name is already
-                        // stored is skipped, whatever folder it is in.
-                        if (localFiles.Select(f => f.FileName).Contains(filename))
+                        // stored or listed is skipped, whatever folder it is in.
+                        if (localFiles.Select(f => f.FileName).Contains(filename) || eFiles.Exists(f => f.FileName == filename))
                             continue;
                         var ef = new EventFile();
                         // The time the file was added is stored as DateTime ticks.
@@ -264,7 +264,8 @@ namespace MySportsPlugin
         {
             LocalFiles.Clear();
 
-            foreach (var ef in eFiles)
+            // A copy, as the import may be adding files on its worker thread.
+            foreach (var ef in eFiles.ToList())
             {
                 var item = new GUIListItem();
                 item.Label = ef.FileName;
@@ -352,6 +353,7 @@ namespace MySportsPlugin
                 var ef = LocalFiles.SelectedListItem.AlbumInfoTag as EventFile;
                 ef.Skipped = true;
                 db.AddFile(ef);
+                db.ChangedSkipped(ef, true);
             }
 
             if (dlg.SelectedLabelText == "Clear Matched Event")

@@ -62,6 +62,7 @@ namespace MySportsPlugin
             // Replaces the shared dictionary, so handlers that look files up by name only see what
             // the latest load returned.
             AllEvents = GetMetadata();
+            LocalEventsList.Clear();
             foreach (KeyValuePair<EventFile, Event> kvp in AllEvents)
             {
                 GUIListItem item = new GUIListItem();
