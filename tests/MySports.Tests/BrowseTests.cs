@@ -1,0 +1,180 @@
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static MySports.Tests.Stand;
+
+namespace MySports.Tests
+{
+  /// <summary>
+  /// The jobs of the MySports window and its pages, run through the host as a user runs them.
+  /// </summary>
+  public class BrowseTests : IClassFixture<Stand>
+  {
+    private readonly Stand stand;
+    private static readonly string[] Dashboard = { "click 18", "1", "click 50 1", "click 50 1" };
+
+    public BrowseTests(Stand stand)
+    {
+      this.stand = stand;
+    }
+
+    [Fact]
+    public void PluginLoadsWithTheSports()
+    {
+      string data = NewFolder();
+      string output = stand.Run(data);
+      Assert.Contains("home: MySports -> 87352", output);
+      Assert.Contains("== window 87352\n[50] 1.* Soccer |  |  {" + data + "/Thumbs/Sports/soccer.png}\n[50] 2. Motorsport", output);
+      Assert.True(File.Exists(Path.Combine(data, "Thumbs", "Sports", "basketball.png")));
+    }
+
+    [Fact]
+    public void DirectoryViewStepsDownAndBack()
+    {
+      string output = stand.Run(NewFolder(), "click 50 1", "click 50 1", "click 50 2", "click 50 1", "back", "back", "back", "back", "back");
+      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      Assert.Contains("[50] 1.* English Premier League | England |", screens[2]);
+      Assert.Contains("[50] 1.* Arsenal | Emirates Stadium |", screens[3]);
+      Assert.Contains("#MySports.Fanart = ", screens[3]);
+      Assert.Contains("[50] 2. Sam Price | Defender |  {DefaultSportsman.png}", screens[4]);
+      Assert.StartsWith("87353", screens[5]);
+      Assert.Contains("#MySports.PlayerDetails.Name = Luca Moretti", screens[5]);
+      Assert.Contains("[50] 1.* Luca Moretti | Midfielder", screens[6]);
+      Assert.Contains("[50] 4. Manchester City", screens[7]);
+      Assert.Contains("[50] 2. Scottish Premiership", screens[8]);
+      Assert.Contains("[50] 3. Basketball", screens[9]);
+      Assert.StartsWith("0\nhome: MySports", screens[10]);
+    }
+
+    [Fact]
+    public void DashboardViewOpensTheLeaguePage()
+    {
+      string screen = Screen(stand.Run(NewFolder(), Dashboard));
+      Assert.StartsWith("== window 87354", screen);
+      Assert.Contains("#MySports.LeagueDetails.Name = English Premier League", screen);
+    }
+
+    [Fact]
+    public void FavouritesAreKeptAddedRemovedAndCleared()
+    {
+      string data = NewFolder();
+      stand.Run(data, "click 50 1", "menu", "1");
+      Assert.Equal(new[] { "4328" }, Database(data).GetAllFavourites("Leagues"));
+      string output = stand.Run(data, "click 50 1", "menu", "1");
+      Assert.Contains("1. Remove from Favourite Leagues", output);
+      Assert.Empty(Database(data).GetAllFavourites("Leagues"));
+      stand.Run(data, "menu", "1", "menu", "2");
+      Assert.Empty(Database(data).GetAllFavourites("Sports"));
+    }
+
+    [Fact]
+    public void LeaguePageShowsResultsScheduleAndTable()
+    {
+      string data = NewFolder();
+      string output = stand.Run(data, Dashboard.Concat(new[] { "click 34", "click 35", "click 30 2" }).ToArray());
+      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      Assert.Contains("[30] 1.* Chelsea vs Arsenal | 2-0 |", screens[4]);
+      Assert.Contains("[31] image " + data + "/Thumbs/Sports/badge_4328.png", screens[4]);
+      Assert.Contains("[32] text The top division of English football.", screens[4]);
+      Assert.Contains("#MySports.LeagueDetails.Country = England", screens[4]);
+      Assert.Contains("[30] 1.* Manchester City vs Arsenal | 08/05/16 |", screens[5]);
+      Assert.Contains("[30] 1.* Chelsea |      1     1     0     0     2     0     2     3 |", screens[6]);
+      Assert.Contains("#MySports.TeamDetails.Name = Arsenal", screens[7]);
+      string screen = Screen(stand.Run(data, Dashboard.Concat(new[] { "click 30 3" }).ToArray()));
+      Assert.Contains("#MySports.EventDetails.Name = Arsenal vs Chelsea", screen);
+    }
+
+    [Fact]
+    public void TeamPageShowsItsEventsAndTable()
+    {
+      string output = stand.Run(NewFolder(), Dashboard.Concat(new[] { "click 35", "click 30 1", "click 44", "click 45", "click 40 2", "click 43", "click 40 1" }).ToArray());
+      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      Assert.Contains("[42] text Chelsea plays in the English Premier League.", screens[6]);
+      Assert.Contains("#MySports.TeamDetails.Manager = Piet Vos", screens[6]);
+      Assert.Contains("[40] 1.* Liverpool vs Chelsea | 11/05/16 |", screens[7]);
+      Assert.Contains("[40] 2. Arsenal |      1     0     0     1     0     2    -2     0 |", screens[8]);
+      Assert.Contains("#MySports.TeamDetails.Name = Arsenal", screens[9]);
+      Assert.Contains("[40] 2. Arsenal vs Chelsea | 2-1 |", screens[10]);
+      Assert.Contains("#MySports.EventDetails.Name = Chelsea vs Arsenal", screens[11]);
+    }
+
+    [Fact]
+    public void PlayerPageLoadsInTheBackground()
+    {
+      string data = NewFolder();
+      string output = stand.Run(data, "click 50 1", "click 50 1", "click 50 1", "click 50 1", "click 16", "click 17", "click 18 2", "back", "click 18 1");
+      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      Assert.Contains("[13] image " + data + "/Thumbs/Sports/p34145001.png", screens[5]);
+      Assert.Contains("[18] 2. Arsenal vs Chelsea | 2 - 1 |", screens[5]);
+      Assert.Contains("#MySports.PlayerDetails.Country = England", screens[5]);
+      Assert.Contains("[18] 1.* Manchester City vs Arsenal | 08/05/16 |", screens[6]);
+      Assert.Contains("[18] 1.* Chelsea | 3 |", screens[7]);
+      Assert.Contains("#MySports.TeamDetails.Name = Arsenal", screens[8]);
+      Assert.Contains("#MySports.EventDetails.Name = Chelsea vs Arsenal", screens[10]);
+    }
+
+    [Fact]
+    public void EventPageShowsGoalsCardsAndOpensAScorer()
+    {
+      string data = NewFolder();
+      string output = stand.Run(data, Dashboard.Concat(new[] { "click 30 3", "click 54 2" }).ToArray());
+      string screen = output.Split(new[] { "== window " }, System.StringSplitOptions.None)[5];
+      Assert.Contains("[52] image " + data + "/Thumbs/Sports/badge_133604.png\n[53] image " + data + "/Thumbs/Sports/badge_133610.png", screen);
+      Assert.Contains("[54] 2. 67':penalty Tom Archer |  |  {Goal.png}\n[54] 3. 30':Ben Walsh |  |  {YellowCard.png}", screen);
+      Assert.Contains("[55] 3. 88':Sam Price |  |  {RedCard.png}", screen);
+      Assert.Contains("[58] text Arsenal beat Chelsea at home.", screen);
+      Assert.Contains("#MySports.EventDetails.Season = 2014-2015", screen);
+      screen = Screen(output);
+      Assert.Contains("#MySports.PlayerDetails.Name = Tom Archer", screen);
+      Assert.Contains("[18] 2. Arsenal vs Chelsea", screen);
+      Assert.DoesNotContain("[18] 3.", screen);
+
+      screen = Screen(stand.Run(data, "click 18", "1", "click 50 3", "click 50 1", "click 30 1"));
+      Assert.Contains("#MySports.EventDetails.HomeScore = 112", screen);
+      Assert.Contains("#MySports.EventDetails.AwayTeam = Boston Celtics", screen);
+    }
+
+    [Fact]
+    public void RacingPageListsTheResultsAndTheMap()
+    {
+      string data = NewFolder();
+      string output = stand.Run(data, "click 18", "1", "click 50 2", "click 50 1", "click 30 1", "open 87360", "click 86", "click 85", "click 84 3");
+      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      Assert.StartsWith("87360", screens[6]);
+      Assert.Contains("[84] 1.* Lewis Carter | 1:48:15.565 | 1 {" + data + "/Thumbs/Sports/badge_135001.png}", screens[6]);
+      Assert.Contains("[84] 3. Carlos Vega | +9.643 | 3 {" + data + "/Thumbs/Sports/badge_135002.png}", screens[6]);
+      Assert.Contains("#MySports.EventDetails.Map = " + data + "/Thumbs/Sports/albert_park.png", screens[7]);
+      Assert.Contains("#MySports.EventDetails.Result = 1\tLewis Carter", screens[8]);
+      Assert.Contains("#MySports.PlayerDetails.Name = Carlos Vega", screens[9]);
+    }
+
+    [Fact]
+    public void LiveScoresListTheMatchesOrSendBack()
+    {
+      string data = NewFolder();
+      string screen = Screen(stand.Run(data, "click 19"));
+      Assert.Contains("[31] 1.* Liverpool | Chelsea | 2 : 1 {" + data + "/Thumbs/Sports/badge_133610.png, " + data + "/Thumbs/Sports/badge_133612.png}", screen);
+      Assert.Contains("[31] 2. Manchester City | Arsenal | 0 : 0", screen);
+
+      JObject quiet = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "SportsDB", "data.json")));
+      quiet["live"] = new JArray();
+      string file = Path.Combine(data, "quiet.json");
+      File.WriteAllText(file, quiet.ToString());
+      using (Stand noLive = Stand.Serving(file))
+      {
+        string output = noLive.Run(data, "click 19");
+        Assert.Contains("-- notify: LiveScores: No Live Events!", output);
+        Assert.StartsWith("== window 87352", Screen(output));
+      }
+    }
+
+    [Fact]
+    public void SportsDashboardOpensAndGoesBack()
+    {
+      string output = stand.Run(NewFolder(), "click 23", "back");
+      Assert.Contains("> click 23\n== window 87351\n", output);
+      Assert.StartsWith("== window 87352\n[50] 1.* Soccer", Screen(output));
+    }
+  }
+}
