@@ -158,6 +158,7 @@ namespace MediaPortal
           {
             GUIListControl list = (GUIListControl)control;
             int n = 0;
+            if (list.Count == 0) Console.WriteLine(prefix + "list: no items");
             foreach (GUIListItem item in list.Items)
             {
               string image = string.Join(", ", new[] { item.IconImageBig, item.ThumbnailImage, item.IconImage, item.PinImage }.Where(i => !string.IsNullOrEmpty(i)).Distinct());
@@ -165,6 +166,7 @@ namespace MediaPortal
                 + (image == "" ? "" : " {" + image + "}") + (item.IsPlayed ? " (watched)" : ""));
             }
           }
+          if (control is GUIButtonControl) Console.WriteLine(prefix + "button " + control.Label + (control.HyperLink < 0 ? "" : " -> window " + control.HyperLink));
           if (control is GUIImage) Console.WriteLine(prefix + "image " + ((GUIImage)control).FileName);
           if (control is GUITextScrollUpControl) Console.WriteLine(prefix + "text " + ((GUITextScrollUpControl)control).Label);
           if (control is GUISpinControl)

@@ -52,7 +52,7 @@ namespace MySports.Tests
       Assert.Contains("#MySports.Calendar.Month = " + now.ToString("MMMM"), screens[2]);
       Assert.Contains("[17] 1.* English Premier League | Arsenal vs Chelsea |  {Soccer.png}\n[17] 2. English Premier League | Liverpool vs Manchester City", screens[5]);
       Assert.Contains("#MySports.Calendar.Date = " + new DateTime(2015, 3, 14).ToLongDateString(), screens[5]);
-      Assert.DoesNotContain("[17]", screens[6]);
+      Assert.Contains("[17] list: no items", screens[6]);
       Assert.Contains("#MySports.Calendar.Sports = Motorsport", screens[6]);
       Assert.Contains("[17] 2. English Premier League | Liverpool vs Manchester City", screens[8]);
       Assert.Contains("#MySports.Calendar.Leagues = English Premier League", screens[8]);
@@ -65,9 +65,9 @@ namespace MySports.Tests
     {
       string rec = Recordings(Dated, Short, Several, None);
       string data = NewFolder();
-      string output = stand.Run(data, new[] { "open 87359" }.Concat(AddFolder(rec)).Concat(new[] {
-        "click 71 " + Place(rec, Several), "2", "click 71 " + Place(rec, None), "1", "1", "2", "2", "select 71 " + Place(rec, Short), "menu", "1",
-        "select 71 " + Place(rec, Dated), "menu", "2", "click 73", "1" }).ToArray());
+      string output = stand.Run(data, new[] { "open 87359" }.Concat(AddFolder(rec)).Concat(AddFolder(rec)).Concat(new[] {
+        "click 71 " + Place(rec, Several), "2", "click 71 " + Place(rec, None), "1", "1", "2", "2",
+        "select 71 " + Place(rec, Short), "menu", "1", "select 71 " + Place(rec, Dated), "menu", "2", "click 73", "1" }).ToArray());
       string[] screens = output.Split(new[] { "== window " }, StringSplitOptions.None);
       string imported = screens[3];
       Assert.Contains(Short + " | NBA|2016-03-05|Los Angeles Lakers vs Boston Celtics |", imported);
@@ -77,10 +77,11 @@ namespace MySports.Tests
       Assert.DoesNotContain("notes.txt", imported);
       Assert.Contains("  2. Chelsea vs Arsenal", output);
       Assert.Contains("  2. Manchester City vs Arsenal | 2016-05-08", output);
-      Assert.Contains(None + " | English Premier League|1516 | 2016-05-08 | Manchester City vs Arsenal |", screens[5]);
-      Assert.Contains("#MySports.Importer.Name = " + Short, screens[6]);
-      Assert.Contains("#MySports.Fanart = " + data + "/Thumbs/Sports/fanart_4387_", screens[6]);
-      Assert.DoesNotContain("[71]", Screen(output));
+      Assert.DoesNotContain("[71] 5.", screens[4]);
+      Assert.Contains(None + " | English Premier League|1516 | 2016-05-08 | Manchester City vs Arsenal |", screens[6]);
+      Assert.Contains("#MySports.Importer.Name = " + Short, screens[7]);
+      Assert.Contains("#MySports.Fanart = " + data + "/Thumbs/Sports/fanart_4387_", screens[7]);
+      Assert.Contains("[71] list: no items", Screen(output));
 
       var files = Database(data).GetAllFiles().ToDictionary(f => f.FileName);
       Assert.Equal("441700", files[Several].idEvent);
@@ -110,6 +111,7 @@ namespace MySports.Tests
       Assert.DoesNotContain("#Play.Current", screens[7]);
       Assert.Contains(" Arsenal vs Chelsea |  |  {Logos\\Watched.png} (watched)", screens[9]);
       Assert.Contains(" Los Angeles Lakers vs Boston Celtics |  |  {Logos\\Watched_no.png}\n", screens[9]);
+      Assert.DoesNotContain("[61] 3.", screens[9]);
       Assert.StartsWith("87356", screens[10]);
       Assert.StartsWith("== window 87359", Screen(output));
       var files = Database(data).GetAllFiles().ToDictionary(f => f.FileName);
