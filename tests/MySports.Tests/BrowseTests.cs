@@ -50,7 +50,9 @@ namespace MySports.Tests
     [Fact]
     public void DashboardViewOpensTheLeaguePage()
     {
-      string screen = Screen(stand.Run(NewFolder(), Dashboard));
+      string output = stand.Run(NewFolder(), Dashboard);
+      Assert.Contains("-- chose Dashboard\n== window 87352\n[50] 1.* Soccer", output);
+      string screen = Screen(output);
       Assert.StartsWith("== window 87354", screen);
       Assert.Contains("#MySports.LeagueDetails.Name = English Premier League", screen);
     }
