@@ -33,7 +33,7 @@ namespace MySports.Tests
     public void DirectoryViewStepsDownAndBack()
     {
       string output = stand.Run(NewFolder(), "click 50 1", "click 50 1", "click 50 2", "click 50 1", "back", "back", "back", "back", "back");
-      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.Contains("[50] 1.* English Premier League | England |", screens[2]);
       Assert.Contains("[50] 1.* Arsenal | Emirates Stadium |", screens[3]);
       Assert.Contains("#MySports.Fanart = ", screens[3]);
@@ -75,7 +75,7 @@ namespace MySports.Tests
     {
       string data = NewFolder();
       string output = stand.Run(data, Dashboard.Concat(new[] { "click 34", "click 35", "click 30 2" }).ToArray());
-      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.Contains("[30] 1.* Chelsea vs Arsenal | 2-0 |", screens[4]);
       Assert.Contains("[31] image " + data + "/Thumbs/Sports/badge_4328.png", screens[4]);
       Assert.Contains("[32] text The top division of English football.", screens[4]);
@@ -91,7 +91,7 @@ namespace MySports.Tests
     public void TeamPageShowsItsEventsAndTable()
     {
       string output = stand.Run(NewFolder(), Dashboard.Concat(new[] { "click 35", "click 30 1", "click 44", "click 45", "click 40 2", "click 43", "click 40 1" }).ToArray());
-      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.Contains("[42] text Chelsea plays in the English Premier League.", screens[6]);
       Assert.Contains("#MySports.TeamDetails.Manager = Piet Vos", screens[6]);
       Assert.Contains("[40] 1.* Liverpool vs Chelsea | 11/05/16 |", screens[7]);
@@ -106,7 +106,7 @@ namespace MySports.Tests
     {
       string data = NewFolder();
       string output = stand.Run(data, "click 50 1", "click 50 1", "click 50 1", "click 50 1", "click 16", "click 17", "click 18 2", "back", "click 18 1");
-      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.Contains("[13] image " + data + "/Thumbs/Sports/p34145001.png", screens[5]);
       Assert.Contains("[18] 2. Arsenal vs Chelsea | 2 - 1 |", screens[5]);
       Assert.Contains("#MySports.PlayerDetails.Country = England", screens[5]);
@@ -121,7 +121,7 @@ namespace MySports.Tests
     {
       string data = NewFolder();
       string output = stand.Run(data, Dashboard.Concat(new[] { "click 30 3", "click 54 2" }).ToArray());
-      string screen = output.Split(new[] { "== window " }, System.StringSplitOptions.None)[5];
+      string screen = Screens(output)[5];
       Assert.Contains("[52] image " + data + "/Thumbs/Sports/badge_133604.png\n[53] image " + data + "/Thumbs/Sports/badge_133610.png", screen);
       Assert.Contains("[54] 2. 67':penalty Tom Archer |  |  {Goal.png}\n[54] 3. 30':Ben Walsh |  |  {YellowCard.png}", screen);
       Assert.Contains("[55] 3. 88':Sam Price |  |  {RedCard.png}", screen);
@@ -142,7 +142,7 @@ namespace MySports.Tests
     {
       string data = NewFolder();
       string output = stand.Run(data, "click 18", "1", "click 50 2", "click 50 1", "click 30 1", "open 87360", "click 86", "click 85", "click 84 3");
-      string[] screens = output.Split(new[] { "== window " }, System.StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.StartsWith("87360", screens[6]);
       Assert.Contains("[84] 1.* Lewis Carter | 1:48:15.565 | 1 {" + data + "/Thumbs/Sports/badge_135001.png}", screens[6]);
       Assert.Contains("[84] 3. Carlos Vega | +9.643 | 3 {" + data + "/Thumbs/Sports/badge_135002.png}", screens[6]);

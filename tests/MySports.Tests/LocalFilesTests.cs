@@ -46,7 +46,7 @@ namespace MySports.Tests
       DateTime now = DateTime.Now;
       string output = stand.Run(NewFolder(), "open 87357", "spin 16 2015", "spin 15 2", "click 50 14", "click 30", "3", "click 30", "2", "click 31", "2",
         "click 30", "1", "click 31", "click 17 2");
-      string[] screens = output.Split(new[] { "== window " }, StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.Contains("[50] " + now.Day + ". " + now.Day + " |  |  {tvguide_record_button.png}", screens[2]);
       Assert.Contains("[16] spin " + now.Year + "\n[15] spin " + (now.Month - 1) + " " + DateTimeFormatInfo.InvariantInfo.GetAbbreviatedMonthName(now.Month), screens[2]);
       Assert.Contains("#MySports.Calendar.Month = " + now.ToString("MMMM"), screens[2]);
@@ -68,7 +68,7 @@ namespace MySports.Tests
       string output = stand.Run(data, new[] { "open 87359" }.Concat(AddFolder(rec)).Concat(AddFolder(rec)).Concat(new[] {
         "click 71 " + Place(rec, Several), "2", "click 71 " + Place(rec, None), "1", "1", "2", "2",
         "select 71 " + Place(rec, Short), "menu", "1", "select 71 " + Place(rec, Dated), "menu", "2", "click 73", "1" }).ToArray());
-      string[] screens = output.Split(new[] { "== window " }, StringSplitOptions.None);
+      string[] screens = Screens(output);
       string imported = screens[3];
       Assert.Contains(Short + " | NBA|2016-03-05|Los Angeles Lakers vs Boston Celtics |", imported);
       Assert.Contains(Dated + " | English Premier League|2015-03-14|Arsenal vs Chelsea |", imported);
@@ -101,7 +101,7 @@ namespace MySports.Tests
       string other = dated == "1" ? "2" : "1";
       string output = stand.Run(data, "open 87358", "select 61 " + dated, "click 61 " + dated, "end", "click 61 " + other, "stop", "back", "open 87358",
         "menu", "2", "back", "menu", "3");
-      string[] screens = output.Split(new[] { "== window " }, StringSplitOptions.None);
+      string[] screens = Screens(output);
       Assert.DoesNotContain("Something", screens[2]);
       Assert.Contains("#MySports.LocalEvent.FileName = " + Dated, screens[3]);
       Assert.Contains("#MySports.Fanart = " + data + "/Thumbs/Sports/fanart_4328_", screens[3]);

@@ -75,6 +75,14 @@ namespace MySports.Tests
     }
 
     /// <summary>
+    /// The screens that the host printed, each after "== window "; the first is what came before.
+    /// </summary>
+    public static string[] Screens(string output)
+    {
+      return output.Split(new[] { "== window " }, StringSplitOptions.None);
+    }
+
+    /// <summary>
     /// The last screen that the host printed.
     /// </summary>
     public static string Screen(string output)
