@@ -174,16 +174,17 @@ namespace MySportsPlugin
 
 		private void LoadYears()
 		{
-			// This range bounds the years the spin can pick.
+			// This range bounds the years the spin can pick. The spin shows the kept Year.
 			YearSpin.SetRange(1950, 2050);
-			YearSpin.Value = DateTime.Now.Year;
+			YearSpin.Value = Year;
 		}
 
 		private void LoadMonths()
 		{
 
 			// Labels come from the invariant month names, so they are English abbreviations
-			// whatever the UI culture.
+			// whatever the UI culture. The labels of an earlier visit go first.
+			MonthSpin.Reset();
 			for (int i = 1; i <= 12; i++)
 			{
 				var dtinfo = new DateTimeFormatInfo();
@@ -192,7 +193,7 @@ namespace MySportsPlugin
 			}
 			// The spin value is zero-based while Month is one-based, so OnMonthChange adds the 1
 			// back.
-			MonthSpin.Value = DateTime.Now.Month - 1;
+			MonthSpin.Value = Month - 1;
 		}
 
 		private void OnYearChange(int year)
@@ -232,7 +233,9 @@ namespace MySportsPlugin
 
 			}
 			dlg.DoModal(GUIWindowManager.ActiveWindow);
-			// Sport takes the picked label text, which can be "All".
+			// Sport takes the picked label text, which can be "All"; cancelling keeps both filters.
+			if (dlg.SelectedLabel == -1)
+				return;
 			Sport = dlg.SelectedLabelText;
 			League = "All";
 			GUIPropertyManager.SetProperty("#MySports.Calendar.Sports", Sport);
@@ -260,6 +263,8 @@ namespace MySportsPlugin
 					dlg.Add(league);
 				}
 				dlg.DoModal(GUIWindowManager.ActiveWindow);
+				if (dlg.SelectedLabel == -1)
+					return;
 				League = dlg.SelectedLabelText;
 				GUIPropertyManager.SetProperty("#MySports.Calendar.Leagues", League);
 			}

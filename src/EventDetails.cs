@@ -3,6 +3,7 @@ using MediaPortal.GUI.Library;
 using MediaPortal.Configuration;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SportsDBAPI;
 using System.Globalization;
 
@@ -132,32 +133,31 @@ namespace MySportsPlugin
             HomeEvents.Clear();
             AwayEvents.Clear();
 
-            // Only the home goal field is tested; the other five fields are split too and would
-            // throw on null, so they must be non-null whenever this one is.
+            // Only the home goal field is tested; the other five fields count as empty when null.
             if (Event.strHomeGoalDetails != null)
             {
                 var HomeGoals = Event.strHomeGoalDetails.Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                var HomeYellowCards = Event.strHomeYellowCards.Split(new[]
+                var HomeYellowCards = (Event.strHomeYellowCards ?? "").Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                var HomeRedCards = Event.strHomeRedCards.Split(new[]
+                var HomeRedCards = (Event.strHomeRedCards ?? "").Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-                var AwayGoals = Event.strAwayGoalDetails.Split(new[]
+                var AwayGoals = (Event.strAwayGoalDetails ?? "").Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                var AwayYellowCards = Event.strAwayYellowCards.Split(new[]
+                var AwayYellowCards = (Event.strAwayYellowCards ?? "").Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                var AwayRedCards = Event.strAwayRedCards.Split(new[]
+                var AwayRedCards = (Event.strAwayRedCards ?? "").Split(new[]
                                                                     {
                                                                         ";"
                                                                     }, StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -169,9 +169,9 @@ namespace MySportsPlugin
                     listItem.Label = item;
                     listItem.PinImage = "Goal.png";;
                     // The player name is the text after the last colon, with the "penalty" and
-                    // "own" markers removed, e.g. "45':Smith penalty" gives "Smith". A name that
-                    // itself contains those words loses them too.
-                    listItem.AlbumInfoTag = item.Split(':').Last().Replace("penalty", "").Replace("own", "").Trim();
+                    // "own" markers removed as whole words, e.g. "45':Smith penalty" gives "Smith"
+                    // and "12':Owen Brown" stays "Owen Brown".
+                    listItem.AlbumInfoTag = Regex.Replace(item.Split(':').Last(), @"\b(penalty|own)\b", "").Trim();
                     HomeEvents.Add(listItem);
                 }
                 foreach (var item in HomeYellowCards)
@@ -198,7 +198,7 @@ namespace MySportsPlugin
                     var listItem = new GUIListItem();
                     listItem.Label = item;
                     listItem.PinImage = "Goal.png";
-                    listItem.AlbumInfoTag = item.Split(':').Last().Replace("penalty", "").Replace("own", "").Trim();
+                    listItem.AlbumInfoTag = Regex.Replace(item.Split(':').Last(), @"\b(penalty|own)\b", "").Trim();
                     AwayEvents.Add(listItem);
                 }
                 foreach (var item in AwayYellowCards)
@@ -296,16 +296,19 @@ namespace MySportsPlugin
 
         #region Methods
         /// <summary>
-        /// Turns a four-digit season such as "1415" into "2014-2015", or "9899" into "1998-1999".
-        /// The window is 20xx when the second year is under 50. Anything that is not two
-        /// consecutive years is returned as is, and a non-numeric first four characters throws.
+        /// Turns a four-digit season such as "1415" into "2014-2015", "9899" into "1998-1999" and
+        /// "9900" into "1999-2000". The window is 20xx when the second year is under 50. Anything
+        /// that is not two consecutive years is returned as is, and a non-numeric first four
+        /// characters throws.
         /// </summary>
         string ConvertSeason(string p)
         {
             string season1 = p.Substring(0, 2);
             string season2 = p.Substring(2, 2);
-            if (Convert.ToInt32(season2) == Convert.ToInt32(season1) + 1)
+            if (Convert.ToInt32(season2) == (Convert.ToInt32(season1) + 1) % 100)
             {
+                if (season1 == "99")
+                    return "1999-2000";
                 if (Convert.ToInt32(season2) < 50)
                 {
                     return String.Format("20{0}-20{1}", season1, season2);

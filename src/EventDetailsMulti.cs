@@ -94,8 +94,8 @@ namespace MySportsPlugin
       else
       {
         List<SportsDBAPI.Sport> sports = api.AllSports();
-        // If no sport name matches, FirstOrDefault returns null and reading strSportThumb throws.
-        string sportFile = sports.FirstOrDefault<SportsDBAPI.Sport>(s => s.strSport == Event.strSport).strSportThumb;
+        // If no sport name matches, there is no thumb.
+        string sportFile = sports.Where(s => s.strSport == Event.strSport).Select(s => s.strSportThumb).FirstOrDefault();
         this.EventThumb.FileName = !string.IsNullOrEmpty(sportFile) ? MySportsPlugin.GetLocalImage(sportFile) : "";
       }
 
@@ -149,10 +149,10 @@ namespace MySportsPlugin
           string[] parts = raw.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
           foreach (string item in parts)
           {
-            // RemoveEmptyEntries drops blank cells, so an empty column shifts the field count and
-            // the indices. A row that is too short throws, and the catch logs it and stops at that
+            // Blank cells are kept, so an empty column shifts neither the field count nor the
+            // indices. A row that is too short throws, and the catch logs it and stops at that
             // row, keeping the rows added so far.
-            string[] data = item.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] data = item.Split(new string[] { "\t" }, StringSplitOptions.None);
             int type = data.Count<string>();
             GUIListItem result = new GUIListItem();
             SportsDBAPI.Team team = teams.FirstOrDefault<SportsDBAPI.Team>(t => t.strTeam == ((type == 6) ? data[2] : data[3]));
@@ -267,8 +267,8 @@ namespace MySportsPlugin
     }
 
     /// <summary>
-    /// Same season formatting as in EventDetailsTwo. For example, "1415" gives "2014-2015"; codes
-    /// that are not consecutive are returned as they are.
+    /// Same season formatting as in EventDetailsTwo. For example, "1415" gives "2014-2015" and
+    /// "9900" gives "1999-2000"; codes that are not consecutive are returned as they are.
     /// </summary>
     private string ConvertSeason(string p)
     {
@@ -280,8 +280,12 @@ namespace MySportsPlugin
       string firstYear = p.Substring(0, 2);
       string secondYear = p.Substring(2, 2);
 
-      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1))
+      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
       {
+        if (firstYear == "99")
+        {
+          return "1999-2000";
+        }
         if (Convert.ToInt32(secondYear) < 50)
         {
           return string.Format("20{0}-20{1}", firstYear, secondYear);

@@ -3,6 +3,7 @@ using MediaPortal.GUI.Library;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using MPAction = MediaPortal.GUI.Library.Action;
 
 namespace MySportsPlugin
@@ -93,6 +94,13 @@ namespace MySportsPlugin
       {
         EventDescription.Label = this.Event.strDescriptionEN;
       }
+      else
+      {
+        EventDescription.Label = "";
+      }
+
+      // The badges of an earlier event go first, for an event without a home team.
+      HomeThumb.FileName = AwayThumb.FileName = "";
 
       switch (EventDetails.CurrentType)
       {
@@ -141,17 +149,16 @@ namespace MySportsPlugin
 
       try
       {
-        // Only the home goal string is checked for null; a null card or away string throws and the
-        // catch below logs it, leaving the lists partly filled.
+        // Only the home goal string decides; a null card or away string counts as empty.
         if (EventDetails.CurrentType == EventDetails.EventType.Football && this.Event.strHomeGoalDetails != null)
         {
           List<string> homeEvents = Event.strHomeGoalDetails.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> yellowEvents = Event.strHomeYellowCards.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> redEvents = Event.strHomeRedCards.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> yellowEvents = (Event.strHomeYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> redEvents = (Event.strHomeRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
 
-          List<string> awayEvents = Event.strAwayGoalDetails.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> awayYellowEvents = Event.strAwayYellowCards.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> awayRedEvents = Event.strAwayRedCards.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> awayEvents = (Event.strAwayGoalDetails ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> awayYellowEvents = (Event.strAwayYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> awayRedEvents = (Event.strAwayRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
 
           // Home Team
           foreach (string item in homeEvents)
@@ -160,8 +167,9 @@ namespace MySportsPlugin
             match.Label = item;
             match.PinImage = "MySports\\Goal.png";
             // The text after the last colon is kept as the player name, e.g. "45':penalty Smith"
-            // gives "Smith". It is looked up by name when the item is selected.
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Replace("penalty", "").Replace("own", "").Trim();
+            // gives "Smith"; the markers go only as whole words. It is looked up by name when the
+            // item is selected.
+            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault<string>(), @"\b(penalty|own)\b", "").Trim();
             this.HomeEvents.Add(match);
           }
 
@@ -190,7 +198,7 @@ namespace MySportsPlugin
             GUIListItem match = new GUIListItem();
             match.Label = item;
             match.PinImage = "MySports\\Goal.png";
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Replace("penalty", "").Replace("own", "").Trim();
+            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault<string>(), @"\b(penalty|own)\b", "").Trim();
             this.AwayEvents.Add(match);
           }
 
@@ -307,9 +315,13 @@ namespace MySportsPlugin
       string firstYear = p.Substring(0, 2);
       string secondYear = p.Substring(2, 2);
 
-      // "9900" fails this test, because 0 is not 99 + 1, so that season is returned raw.
-      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1))
+      // "9900" passes this test too, as 0 follows 99 across the century, and gives "1999-2000".
+      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
       {
+        if (firstYear == "99")
+        {
+          return "1999-2000";
+        }
         if (Convert.ToInt32(secondYear) < 50)
         {
           return string.Format("20{0}-20{1}", firstYear, secondYear);

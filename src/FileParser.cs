@@ -32,7 +32,8 @@ namespace MySportsPlugin
 
 		/// <summary>
 		/// Release tags are cut from the first tag to the end of the name, so that trailing quality
-		/// and codec text cannot leak into team names.
+		/// and codec text cannot leak into team names. A tag is a whole word, so "Saturday" or
+		/// "Palace" keep their letters, and a hyphen in a tag is written as the space it becomes.
 		/// </summary>
 		public List<string> Replacements
 		{
@@ -49,7 +50,7 @@ namespace MySportsPlugin
 					@"SAT|" +
 					@"WEB|" +
 					@"BD|" +
-					@"Blu-Ray|" +
+					@"Blu Ray|" +
 					@"DSR|" +
 					@"PPV|" +
 					@"DVD|" +
@@ -59,7 +60,7 @@ namespace MySportsPlugin
 					@"Bluray|" +
 					@"BRRip|" +
                     @"HDDVD" +
-					@").*",
+					@")\b.*",
 					@"\s+(" +
 					@"H.264|" +
 					@"x264|" +
@@ -70,9 +71,9 @@ namespace MySportsPlugin
 					@"XviD|" +
 					@"Xvid|" +
 					@"MPEG|" +
-					@"VC-1|" +
+					@"VC 1|" +
 					@"HEVC" +
-					@").*",
+					@")\b.*",
 					@"\s+(" +
 					@"REPACK|" +
 					@"UNCUT|" +
@@ -84,7 +85,7 @@ namespace MySportsPlugin
 					@"NTSC|" +
 					@"REPACK|" +
 					@"RERip" +
-					@")"
+					@")\b"
 				};
 			}
 		}
@@ -94,10 +95,10 @@ namespace MySportsPlugin
 		/// </summary>
 		public Match MatchFile(string filename)
 		{
-			// Separators become spaces before matching. For example,
+			// Separators become single spaces before matching. For example,
 			// "NBA.2016.03.05.LAL.vs.BOS.720p.HDTV" becomes "NBA 2016 03 05 LAL vs BOS 720p HDTV",
 			// and the first replacement then drops " 720p HDTV".
-			var text = filename.Replace('.', ' ').Replace('-', ' ').Replace('_', ' ').Replace("  ", " ").Trim();
+			var text = Regex.Replace(filename.Replace('.', ' ').Replace('-', ' ').Replace('_', ' '), @"\s{2,}", " ").Trim();
 
 			foreach (var s in Replacements)
 			{

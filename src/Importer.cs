@@ -92,6 +92,9 @@ namespace MySportsPlugin
 
         void importer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed scan, such as a missing folder, is logged.
+            if (e.Error != null)
+                Log.Error(e.Error);
             // The list is only refreshed when the importer window is showing. Otherwise it is
             // rebuilt later in OnPageLoad.
             if (GUIWindowManager.ActiveWindow == 87359)
@@ -119,8 +122,9 @@ namespace MySportsPlugin
 
             // Every entry in the static eFiles list is parsed and looked up again on each import,
             // not just the files added by LoadNewFiles. The options list is reset first, so
-            // results never pile up across runs.
-            foreach (EventFile ef in eFiles)
+            // results never pile up across runs. A copy is walked, as the window may change the
+            // list meanwhile.
+            foreach (EventFile ef in eFiles.ToList())
             {
                 var parser = new FileParser();
                 ef.options = new List<SportsDBAPI.Event>();
@@ -228,7 +232,7 @@ namespace MySportsPlugin
             // including all of its subfolders.
             foreach (string ext in MediaPortal.Util.Utils.VideoExtensions)
             {
-                foreach (string folder in folders)
+                foreach (string folder in folders.ToList())
                 {
                     foreach (string file in Directory.GetFiles(folder, "*" + ext, SearchOption.AllDirectories))
                     {
@@ -396,8 +400,9 @@ namespace MySportsPlugin
                 }
                 
                 // Several stored options offer a pick list. Otherwise the user walks through a
-                // manual search by sport, league, season and event.
-                if (matches.Count > 1)
+                // manual search by sport, league, season and event. A matched file only opens its
+                // event.
+                else if (matches.Count > 1)
                 {
                     var dlg = (MediaPortal.Dialogs.GUIDialogMenu)GUIWindowManager.GetWindow((int)GUIWindow.Window.WINDOW_DIALOG_MENU);
                     if (dlg == null) return;
@@ -420,6 +425,7 @@ namespace MySportsPlugin
                         // first one is always taken.
                         var sEvent = matches.First(e => e.strEvent == selectedEvent);
                         ef.idEvent = sEvent.idEvent;
+                        ef.status = Status.Approved;
                         db.AddEvent(sEvent);
                         db.AddFile(ef);
                         LocalFiles.SelectedListItem.IconImage = "mysports_done.png";
@@ -480,11 +486,19 @@ namespace MySportsPlugin
             }
             else
             {
-                // Add Sub Folders
-                string[] subFolders = Directory.GetDirectories(CurrentFolder);
-                foreach (string subFolder in subFolders)
+                // Add Sub Folders; a drive that is not ready or a folder that can't be read lists
+                // none.
+                try
                 {
-                    dlg.Add(subFolder);
+                    string[] subFolders = Directory.GetDirectories(CurrentFolder);
+                    foreach (string subFolder in subFolders)
+                    {
+                        dlg.Add(subFolder);
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    Log.Error(e);
                 }
             }
             dlg.MarkSelectedItemOnButton = true;
@@ -681,14 +695,14 @@ namespace MySportsPlugin
                     }
                 }
             }
-            // With no league but a day list, only Team1 is matched. Team2 results are not used in
-            // this case.
+            // With no league but a day list, only Team1 is matched, or Team2 when Team1 found no
+            // team.
             if (leaguesCount == 0 & daysCount > 0)
             {
                 if ((team1Count > 0 & team2Count > 0) || (team1Count > 0 & team2Count == 0) || (team1Count == 0 & team2Count > 0))
                 {
 
-                    foreach (SportsDBAPI.Team t1 in team1)
+                    foreach (SportsDBAPI.Team t1 in team1Count > 0 ? team1 : team2)
                     {
                         tmpResults.AddRange(days.Where(t => t.idHomeTeam == t1.idTeam));
                         tmpResults.AddRange(days.Where(t => t.idAwayTeam == t1.idTeam));

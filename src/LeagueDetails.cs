@@ -150,9 +150,9 @@ namespace MySportsPlugin
 		private void LoadTable()
 		{
 			List.Clear();
-			// Uses the highest season number. This requires every strSeason to convert to an
-			// integer, and First throws if the league has no seasons.
-			var season = api.SearchSeasonsInALeague(Convert.ToInt32(LeagueId)).OrderByDescending(s => Convert.ToInt32(s.strSeason)).First().strSeason;
+			// Uses the highest season name, such as "1516" or "2015-2016"; a league without seasons
+			// gets no table.
+			var season = (api.SearchSeasonsInALeague(Convert.ToInt32(LeagueId)) ?? new List<SportsDBAPI.Season>()).Select(s => s.strSeason).OrderByDescending(s => s, StringComparer.Ordinal).FirstOrDefault();
 			var table = api.LookupTable(Convert.ToInt32(LeagueId), season);
 			GUIListItem gTableItem;
 
@@ -235,7 +235,10 @@ namespace MySportsPlugin
 				switch (View)
 				{
 					case "Table":
+						// The "No Table Available" row has no tag and opens nothing.
 						var table = List.SelectedListItem.AlbumInfoTag as SportsDBAPI.TableItem;
+						if (table == null)
+							break;
 						var team = api.LookupTeam(Convert.ToInt32(table.teamid));
 						if (team != null)
 						{

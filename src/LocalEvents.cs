@@ -77,9 +77,10 @@ namespace MySportsPlugin
                 item.OnItemSelected += new GUIListItem.ItemSelectedHandler(i_OnItemSelected);
                 LocalEventsList.Add(item);
             }
-            // Fills the properties and fanart for the first highlighted item; with an empty list
-            // SelectedListItem may be null and the handler dereferences it.
-            i_OnItemSelected(LocalEventsList.SelectedListItem, LocalEventsList);
+            // Fills the properties and fanart for the first highlighted item; an empty list has
+            // none.
+            if (LocalEventsList.SelectedListItem != null)
+                i_OnItemSelected(LocalEventsList.SelectedListItem, LocalEventsList);
             base.OnPageLoad();
         }
 
@@ -125,8 +126,11 @@ namespace MySportsPlugin
             // anything else is silently ignored.
             if (ValidateExtension(file.FileName))
             {
-                // The handlers are attached on every play, so repeated plays add them again and
-                // they fire once per attachment.
+                // The handlers are detached before they are attached, so repeated plays keep one
+                // attachment each.
+                g_Player.PlayBackStarted -= new g_Player.StartedHandler(OnPlaybackStarted);
+                g_Player.PlayBackEnded -= new g_Player.EndedHandler(OnPlayBackEnded);
+                g_Player.PlayBackStopped -= new g_Player.StoppedHandler(OnPlayBackStopped);
                 g_Player.PlayBackStarted += new g_Player.StartedHandler(OnPlaybackStarted);
                 g_Player.PlayBackEnded += new g_Player.EndedHandler(OnPlayBackEnded);
                 g_Player.PlayBackStopped += new g_Player.StoppedHandler(OnPlayBackStopped);
@@ -191,9 +195,10 @@ namespace MySportsPlugin
         {
             // Blocks the calling thread for two seconds before setting the now-playing properties.
             System.Threading.Thread.Sleep(2000);
-            // Reads whatever item is highlighted now, not necessarily the file that started
-            // playing.
-            Event search = LocalEventsList.SelectedListItem.AlbumInfoTag as Event;
+            // Reads the event of the file that started playing; other media set nothing here.
+            Event search = AllEvents.FirstOrDefault(e => e.Key.FileName == Utils.GetFileNameWithExtension(filename)).Value;
+            if (search == null)
+                return;
             GUIPropertyManager.SetProperty("#Play.Current.Title", !string.IsNullOrEmpty(search.strEvent) ? search.strEvent : "");
             GUIPropertyManager.SetProperty("#Play.Current.Year", !string.IsNullOrEmpty(search.strSeason) ? search.strSeason : "");
             GUIPropertyManager.SetProperty("#Play.Current.Genre", !string.IsNullOrEmpty(search.strSport) ? search.strSport : "");
@@ -302,8 +307,10 @@ namespace MySportsPlugin
             // The lookup compares only the file name, so two recordings with the same name in
             // different folders resolve to the first one found.
             string file = Utils.GetFileNameWithExtension(filename);
-            // First throws if the played file is not in the current list.
-            EventFile eventFile = AllEvents.First(e => e.Key.FileName == file).Key;
+            // A played file that is not in the current list is not marked.
+            EventFile eventFile = AllEvents.FirstOrDefault(e => e.Key.FileName == file).Key;
+            if (eventFile == null)
+                return;
             // The watched flag is set both on the in-memory object and in the database.
             eventFile.Watched = true;
             db.ChangedWatched(eventFile, true);

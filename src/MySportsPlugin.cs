@@ -173,11 +173,13 @@ namespace MySportsPlugin
     void loader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       GUIWaitCursor.Hide(); GUIWaitCursor.Dispose();
+      if (e.Error != null) Log.Error(e.Error);
     }
 
     void loader_DoWork(object sender, DoWorkEventArgs e)
     {
-      LoadFacadeAsync();
+      // One load at a time: a newer load waits for the older one, then clears and fills the facade.
+      lock (Facade) LoadFacadeAsync();
     }
 
     private void LoadFacadeAsync()
@@ -296,7 +298,7 @@ namespace MySportsPlugin
     {
       
       // Cancellation only sets a flag; LoadFacadeAsync never checks it, so the old load runs to
-      // the end alongside the new one.
+      // the end and the new one waits for it.
       if (loader.IsBusy)
       {
         loader.CancelAsync();
@@ -311,7 +313,8 @@ namespace MySportsPlugin
       // up. The level is changed first, then the facade is reloaded.
       if (CurrentView == View.Directory)
       {
-        if (controlId == Facade.GetID && actionType == MediaPortal.GUI.Library.Action.ActionType.ACTION_SELECT_ITEM)
+        // The "No Items!" placeholder has no tag and leads nowhere.
+        if (controlId == Facade.GetID && actionType == MediaPortal.GUI.Library.Action.ActionType.ACTION_SELECT_ITEM && Facade.SelectedListItem.AlbumInfoTag != null)
         {
           switch (LevelName)
           {
@@ -366,8 +369,8 @@ namespace MySportsPlugin
       }
 
       // Dashboard view acts on any click on the facade, not just item selection, and uses the
-      // currently selected facade item.
-      if (CurrentView == View.Dashboard && controlId == Facade.GetID)
+      // currently selected facade item, unless it is the untagged placeholder.
+      if (CurrentView == View.Dashboard && controlId == Facade.GetID && Facade.SelectedListItem.AlbumInfoTag != null)
       {
         switch (LevelName)
         {
@@ -413,7 +416,9 @@ namespace MySportsPlugin
       dlg.DoModal(GUIWindowManager.ActiveWindow);
 
       // Parses the chosen label back to a View value. The labels come from the enum names, so they
-      // round-trip. Cancelling the dialog leaves no label, and Enum.Parse then throws.
+      // round-trip. Cancelling the dialog leaves no label and keeps the view.
+      if (string.IsNullOrEmpty(dlg.SelectedLabelText))
+        return;
       CurrentView = (View)Enum.Parse(typeof(View), dlg.SelectedLabelText);
       LoadFacade();
     }
@@ -481,26 +486,30 @@ namespace MySportsPlugin
           db.DeleteFavourite(item.TVTag as string, LevelName);
           break;
         case "Clear Favourite ":
-          // Clearing removes the favourites for the whole level, but only the selected item's flag
-          // is reset in the list.
+          // Clearing removes the favourites for the whole level; the reload resets every flag.
           Facade.SelectedListItem.MusicTag = false;
           db.ClearFavourite(LevelName);
+          LoadFacade();
           break;
       }
     }
 
     /// <summary>
-    /// Caches a remote image under its file name in the Sports thumbs folder. Two URLs with the
-    /// same file name share one cached file.
+    /// Caches a remote image under its file name in the Sports thumbs folder, and its "/preview"
+    /// variant under "preview_" and that name. Two URLs with the same file name share one cached
+    /// file. No URL gives no image.
     /// </summary>
     public static string GetLocalImage(string RemoteImage)
     {
-      string localFile = Path.Combine(Config.GetSubFolder(Config.Dir.Thumbs, "Sports"), Utils.GetFileNameWithExtension(RemoteImage));
+      if (string.IsNullOrEmpty(RemoteImage))
+        return "";
+      string name = Utils.GetFileNameWithExtension(RemoteImage.Replace("/preview", ""));
+      string localFile = Path.Combine(Config.GetSubFolder(Config.Dir.Thumbs, "Sports"), RemoteImage.EndsWith("/preview") ? "preview_" + name : name);
 
       if (!File.Exists(localFile))
       {
-        WebClient wb = new WebClient();
-        wb.DownloadFile("http://" + RemoteImage.Replace("http://", ""), localFile);
+        using (WebClient wb = new WebClient())
+          wb.DownloadFile("http://" + RemoteImage.Replace("http://", ""), localFile);
       }
       return localFile;
     }

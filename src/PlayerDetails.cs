@@ -82,11 +82,13 @@ namespace MySportsPlugin
 
         void playerLoader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null) Log.Error(e.Error);
         }
 
         void playerLoader_DoWork(object sender, DoWorkEventArgs e)
         {
-            PageLoadAsync();
+            // A view click waits for this load, which fills the same list and player.
+            lock (EventsList) PageLoadAsync();
         }
 
         /// <summary>
@@ -116,10 +118,9 @@ namespace MySportsPlugin
             {
                 // In results and schedule views each row carries an Event and opens its details
                 // window.
-                if (View == "Results" || View == "Schedule")
+                // The placeholder row for an empty list has no Event attached and opens nothing.
+                if ((View == "Results" || View == "Schedule") && EventsList.SelectedListItem.AlbumInfoTag is Event)
                 {
-                    // The placeholder row for an empty list has no Event attached, so e is null
-                    // here.
                     Event e = EventsList.SelectedListItem.AlbumInfoTag as Event;
                     MySportsPlugin.LevelName = "EventDetails";
                     EventDetails ed = (EventDetails)GUIWindowManager.GetWindow(87356);
@@ -144,25 +145,29 @@ namespace MySportsPlugin
             }
             #endregion
             // The list is cleared on every click, including the event list itself and controls
-            // outside the switch, before the chosen view reloads.
-            EventsList.Clear();
-            switch (controlId)
+            // outside the switch, before the chosen view reloads, once the background load is done.
+            lock (EventsList)
             {
-                case 15:
-                    LoadResults(Convert.ToInt32(player.idTeam));
-                    // The view name is set after loading, so it always names the content now in
-                    // the list.
-                    View = "Results";
-                    break;
-                case 16:
-                    LoadSchedule(Convert.ToInt32(player.idTeam));
-                    View = "Schedule";
-                    break;
-                case 17:
-                    LoadTable(Convert.ToInt32(player.idTeam));
-                    View = "Table";
-                    break;
+                EventsList.Clear();
+                switch (controlId)
+                {
+                    case 15:
+                        LoadResults(Convert.ToInt32(player.idTeam));
+                        // The view name is set after loading, so it always names the content now in
+                        // the list.
+                        View = "Results";
+                        break;
+                    case 16:
+                        LoadSchedule(Convert.ToInt32(player.idTeam));
+                        View = "Schedule";
+                        break;
+                    case 17:
+                        LoadTable(Convert.ToInt32(player.idTeam));
+                        View = "Table";
+                        break;
+                }
             }
+            GUIPropertyManager.SetProperty("#MySports.PlayerDetails.View", View);
             base.OnClicked(controlId, control, actionType);
         }
 
@@ -213,12 +218,11 @@ namespace MySportsPlugin
             // Uses the loaded player's team rather than the teamId parameter.
             Team team = api.LookupTeam(Convert.ToInt32(player.idTeam));
             List<Season> seasons = api.SearchSeasonsInALeague(Convert.ToInt32(team.idLeague));
-            // The newest season is picked by numeric value, so each strSeason must parse as an
-            // integer; a combined form such as "2019-2020" makes Convert throw, and an empty list
-            // makes First throw.
-            string seasonNr = seasons.OrderByDescending(s => Convert.ToInt32(s.strSeason)).First().strSeason;
+            // The newest season is picked by comparing strSeason as text, so a combined form such
+            // as "2019-2020" sorts too; no seasons, or no table, leave the view empty.
+            string seasonNr = (seasons ?? new List<Season>()).Select(s => s.strSeason).OrderByDescending(s => s, StringComparer.Ordinal).FirstOrDefault();
             List<TableItem> table = api.LookupTable(Convert.ToInt32(team.idLeague), seasonNr);
-            foreach (TableItem item in table)
+            foreach (TableItem item in table ?? new List<TableItem>())
             {
                 GUIListItem i = new GUIListItem();
                 i.Label = item.name;

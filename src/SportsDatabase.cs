@@ -27,6 +27,8 @@ namespace MySportsPlugin
     /// </summary>
     public void InitDB()
     {
+      // The connection opened at construction, or by an earlier call, is closed first.
+      CloseDB();
       _sqlClient = new SQLiteClient(Config.GetFile(Config.Dir.Database, "MySports.db3"));
       DatabaseUtility.SetPragmas(_sqlClient);
       // Favourite table names are "Favourite" + level name, matching the level names used in
@@ -167,12 +169,11 @@ namespace MySportsPlugin
     }
 
     /// <summary>
-    /// Iterates AllEvents while AddEvent calls GetAllEvents, which clears that same list; the
-    /// foreach then throws on the modified collection.
+    /// Iterates a copy of AllEvents, as AddEvent calls GetAllEvents, which refills that same list.
     /// </summary>
     public void CacheEvents()
     {
-      foreach (Event g in AllEvents)
+      foreach (Event g in AllEvents.ToList())
       {
         AddEvent(g);
       }
@@ -254,12 +255,13 @@ namespace MySportsPlugin
       if (DatabaseUtility.TableExists(_sqlClient, "LocalEvents"))
       {
         SQLiteResultSet set = _sqlClient.Execute("SELECT * FROM LocalEvents WHERE idEvent='" + Convert.ToString(eventId).Replace("'", "''") + "';");
-        // First() throws when no row has that id.
-        SQLiteResultSet.Row row = set.Rows.First();
-        foreach (PropertyInfo property in typeof(Event).GetProperties())
-        {
-          ev.GetType().GetProperty(property.Name).SetValue(ev, row.fields[set.ColumnIndices[property.Name]], null);
-        }
+        // With no row of that id the event stays empty.
+        SQLiteResultSet.Row row = set.Rows.FirstOrDefault();
+        if (row != null)
+          foreach (PropertyInfo property in typeof(Event).GetProperties())
+          {
+            ev.GetType().GetProperty(property.Name).SetValue(ev, row.fields[set.ColumnIndices[property.Name]], null);
+          }
       }
       return ev;
     }

@@ -147,11 +147,11 @@ namespace MySportsPlugin
         private void LoadTable()
         {
             List.Clear();
-            // The newest season is picked by comparing strSeason as a number, so "2016" sorts
-            // above "2015" as it should.
+            // The newest season is picked by comparing strSeason as text, so "2016" sorts above
+            // "2015" and "2015-2016" above "2014-2015"; a league without seasons gets no table.
             string season =
-                api.SearchSeasonsInALeague(Convert.ToInt32(team.idLeague))
-                   .OrderByDescending(s => Convert.ToInt32(s.strSeason)).First().strSeason;
+                (api.SearchSeasonsInALeague(Convert.ToInt32(team.idLeague)) ?? new List<Season>())
+                   .Select(s => s.strSeason).OrderByDescending(s => s, StringComparer.Ordinal).FirstOrDefault();
             List<TableItem> results = api.LookupTable(Convert.ToInt32(team.idLeague), season);
             if (results != null){
                 foreach (TableItem item in results){

@@ -179,6 +179,11 @@ namespace MediaPortal.GUI.Library
     {
       Labels.Add(label);
     }
+
+    public void Reset()
+    {
+      Labels.Clear();
+    }
   }
 
   /// <summary>

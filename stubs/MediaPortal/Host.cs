@@ -104,7 +104,13 @@ namespace MediaPortal
           list.SelectedListItem.Selected(list);
           break;
         case "spin":
-          ((GUISpinControl)control).Value = int.Parse(words[2]);
+          GUISpinControl spin = (GUISpinControl)control;
+          if (spin.Labels.Count > 0 && int.Parse(words[2]) >= spin.Labels.Count)
+          {
+            Console.WriteLine("spin: no value " + words[2]);
+            return;
+          }
+          spin.Value = int.Parse(words[2]);
           window.Click(control, MPAction.ActionType.ACTION_SELECT_ITEM);
           break;
         case "menu":

@@ -45,7 +45,7 @@ namespace MySports.Tests
     {
       DateTime now = DateTime.Now;
       string output = stand.Run(NewFolder(), "open 87357", "spin 16 2015", "spin 15 2", "click 50 14", "click 30", "3", "click 30", "2", "click 31", "2",
-        "click 30", "1", "click 31", "click 17 2");
+        "click 30", "1", "click 31", "click 17 2", "back", "spin 15 12");
       string[] screens = Screens(output);
       Assert.Contains("[50] " + now.Day + ". " + now.Day + " |  |  {tvguide_record_button.png}", screens[2]);
       Assert.Contains("[16] spin " + now.Year + "\n[15] spin " + (now.Month - 1) + " " + DateTimeFormatInfo.InvariantInfo.GetAbbreviatedMonthName(now.Month), screens[2]);
@@ -58,6 +58,7 @@ namespace MySports.Tests
       Assert.Contains("#MySports.Calendar.Leagues = English Premier League", screens[8]);
       Assert.Contains("-- ok: Error: Select sports first!", output);
       Assert.Contains("#MySports.EventDetails.Name = Liverpool vs Manchester City", screens[11]);
+      Assert.Contains("> spin 15 12\nspin: no value 12", output);
     }
 
     [Fact]
@@ -67,7 +68,7 @@ namespace MySports.Tests
       string data = NewFolder();
       string output = stand.Run(data, new[] { "open 87359" }.Concat(AddFolder(rec)).Concat(AddFolder(rec)).Concat(new[] {
         "click 71 " + Place(rec, Several), "2", "click 71 " + Place(rec, None), "1", "1", "2", "2",
-        "select 71 " + Place(rec, Short), "menu", "1", "select 71 " + Place(rec, Dated), "menu", "2", "click 73", "1" }).ToArray());
+        "select 71 " + Place(rec, Short), "menu", "1", "select 71 " + Place(rec, Dated), "menu", "2", "open 87359", "click 73", "1" }).ToArray());
       string[] screens = Screens(output);
       string imported = screens[3];
       Assert.Contains(Short + " | NBA|2016-03-05|Los Angeles Lakers vs Boston Celtics |", imported);
@@ -81,6 +82,7 @@ namespace MySports.Tests
       Assert.Contains(None + " | English Premier League|1516 | 2016-05-08 | Manchester City vs Arsenal |", screens[6]);
       Assert.Contains("#MySports.Importer.Name = " + Short, screens[7]);
       Assert.Contains("#MySports.Fanart = " + data + "/Thumbs/Sports/fanart_4387_", screens[7]);
+      Assert.Contains(Several + " | English Premier League|2015-09-19|Chelsea vs Arsenal |", screens[screens.Length - 2]);
       Assert.Contains("[71] list: no items", Screen(output));
 
       var files = Database(data).GetAllFiles().ToDictionary(f => f.FileName);
@@ -117,6 +119,18 @@ namespace MySports.Tests
       var files = Database(data).GetAllFiles().ToDictionary(f => f.FileName);
       Assert.False(files[Short].Watched);
       Assert.True(files[None].Skipped);
+
+      string first = Directory.GetFiles(rec, "*.mkv").Select(Path.GetFileName).First(n => n != None);
+      output = stand.Run(NewFolder(), new[] { "open 87358", "open 87359" }.Concat(AddFolder(rec)).Concat(new[] { "click 71 " + Place(rec, Dated), "back",
+        "open 87358", "click 61 1", "open 87359", "select 71 " + Place(rec, first), "menu", "2", "open 87358", "end" }).ToArray());
+      Assert.Contains("[61] list: no items", Screens(output)[2]);
+      Assert.DoesNotContain("Select Sport", output);
+      Assert.Contains("player: ended " + Path.Combine(rec, first), output);
+
+      data = NewFolder();
+      Database(data).InitDB();
+      Database(data).AddFolder(Path.Combine(data, "gone"));
+      Assert.Contains("Log.Error: System.IO.DirectoryNotFoundException", stand.Run(data));
     }
   }
 }

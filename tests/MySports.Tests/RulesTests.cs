@@ -29,6 +29,8 @@ namespace MySports.Tests
     [InlineData("English Premier League 14 03 2015 Arsenal vs Chelsea PROPER", "League=English Premier League Day=14 Month=03 Year=2015 Team1=Arsenal Team2=Chelsea")]
     [InlineData("English Premier League 1415 Arsenal vs Chelsea WEB DL", "League=English Premier League Season=1415 Team1=Arsenal Team2=Chelsea")]
     [InlineData("Formula 1 2016 Australian Grand Prix 1080i", "League=Formula 1 Season=2016 Event=Australian Grand Prix")]
+    [InlineData("NBA - 2016 03 05 - LAL vs BOS", "League=NBA Year=2016 Month=03 Day=05 Team1Abbr=LAL Team2Abbr=BOS")]
+    [InlineData("Formula 1 2016 Saturday Practice 720p", "League=Formula 1 Season=2016 Event=Saturday Practice")]
     [InlineData("holiday at the beach", null)]
     public void FileParserTemplatesAndReplacements(string name, string groups)
     {
@@ -80,7 +82,10 @@ namespace MySports.Tests
       db.AddEvent(new Event { idEvent = "7", strEvent = "other" });
       Assert.Equal("A vs B", db.GetAllEvents().Single().strEvent);
       Assert.Equal("", db.GetEventById("7").strSeason);
-      Assert.Throws<InvalidOperationException>(() => db.GetEventById("8"));
+      Assert.Null(db.GetEventById("8").idEvent);
+      db.GetAllEvents();
+      db.CacheEvents();
+      Assert.Equal("7", db.GetAllEvents().Single().idEvent);
     }
 
     [Theory]

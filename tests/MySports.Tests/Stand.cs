@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using MediaPortal.Configuration;
 using MySportsPlugin;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // The add-folder dialog walks real folders, whose listings must not change while a test runs.
@@ -28,9 +29,16 @@ namespace MySports.Tests
 
     public Stand() : this(Path.Combine(Root, "stubs", "SportsDB", "data.json")) { }
 
-    public static Stand Serving(string dataFile)
+    /// <summary>
+    /// The stand-in serving a copy of its data file, changed by the test, in this folder.
+    /// </summary>
+    public static Stand Changed(string folder, Action<JObject> change)
     {
-      return new Stand(dataFile);
+      JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "SportsDB", "data.json")));
+      change(data);
+      string file = Path.Combine(folder, "data.json");
+      File.WriteAllText(file, data.ToString());
+      return new Stand(file);
     }
 
     private Stand(string dataFile)
