@@ -105,12 +105,13 @@ namespace MediaPortal
           break;
         case "spin":
           GUISpinControl spin = (GUISpinControl)control;
-          if (spin.Labels.Count > 0 && int.Parse(words[2]) >= spin.Labels.Count)
+          int value = int.Parse(words[2]);
+          if (spin.Labels.Count > 0 && value >= spin.Labels.Count)
           {
-            Console.WriteLine("spin: no value " + words[2]);
+            Console.WriteLine("spin: no value " + value);
             return;
           }
-          spin.Value = int.Parse(words[2]);
+          spin.Value = value;
           window.Click(control, MPAction.ActionType.ACTION_SELECT_ITEM);
           break;
         case "menu":

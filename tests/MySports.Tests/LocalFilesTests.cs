@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using MySportsPlugin;
 using Xunit;
 using static MySports.Tests.Stand;
 
@@ -128,8 +129,9 @@ namespace MySports.Tests
       Assert.Contains("player: ended " + Path.Combine(rec, first), output);
 
       data = NewFolder();
-      Database(data).InitDB();
-      Database(data).AddFolder(Path.Combine(data, "gone"));
+      SportsDatabase db = Database(data);
+      db.InitDB();
+      db.AddFolder(Path.Combine(data, "gone"));
       Assert.Contains("Log.Error: System.IO.DirectoryNotFoundException", stand.Run(data));
     }
   }
