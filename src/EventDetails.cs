@@ -298,14 +298,14 @@ namespace MySportsPlugin
         /// <summary>
         /// Turns a four-digit season such as "1415" into "2014-2015", "9899" into "1998-1999" and
         /// "9900" into "1999-2000". The window is 20xx when the second year is under 50. Anything
-        /// that is not two consecutive years is returned as is, and a non-numeric first four
-        /// characters throws.
+        /// that is not two consecutive years, or that reads as a year such as "2021", is returned
+        /// as is, and a non-numeric first four characters throws.
         /// </summary>
         string ConvertSeason(string p)
         {
             string season1 = p.Substring(0, 2);
             string season2 = p.Substring(2, 2);
-            if (Convert.ToInt32(season2) == (Convert.ToInt32(season1) + 1) % 100)
+            if (season1 != "19" && season1 != "20" && Convert.ToInt32(season2) == (Convert.ToInt32(season1) + 1) % 100)
             {
                 if (season1 == "99")
                     return "1999-2000";

@@ -268,7 +268,8 @@ namespace MySportsPlugin
 
     /// <summary>
     /// Same season formatting as in EventDetailsTwo. For example, "1415" gives "2014-2015" and
-    /// "9900" gives "1999-2000"; codes that are not consecutive are returned as they are.
+    /// "9900" gives "1999-2000"; codes that are not consecutive, and years such as "2021", are
+    /// returned as they are.
     /// </summary>
     private string ConvertSeason(string p)
     {
@@ -280,7 +281,7 @@ namespace MySportsPlugin
       string firstYear = p.Substring(0, 2);
       string secondYear = p.Substring(2, 2);
 
-      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
+      if (firstYear != "19" && firstYear != "20" && Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
       {
         if (firstYear == "99")
         {

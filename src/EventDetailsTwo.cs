@@ -302,8 +302,8 @@ namespace MySportsPlugin
     /// <summary>
     /// Turns a season code such as "1415" into "2014-2015", and "9899" into "1998-1999". The
     /// century is 20 when the second year is below 50, otherwise 19. Strings shorter than 4, or
-    /// whose two halves are not consecutive years, come back unchanged; a non-numeric prefix
-    /// throws.
+    /// whose two halves are not consecutive years, or that read as a year such as "2021", come
+    /// back unchanged; a non-numeric prefix throws.
     /// </summary>
     private string ConvertSeason(string p)
     {
@@ -316,7 +316,7 @@ namespace MySportsPlugin
       string secondYear = p.Substring(2, 2);
 
       // "9900" passes this test too, as 0 follows 99 across the century, and gives "1999-2000".
-      if (Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
+      if (firstYear != "19" && firstYear != "20" && Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
       {
         if (firstYear == "99")
         {
