@@ -196,7 +196,8 @@ namespace MySportsPlugin
             // Blocks the calling thread for two seconds before setting the now-playing properties.
             System.Threading.Thread.Sleep(2000);
             // Reads the event of the file that started playing; other media set nothing here.
-            Event search = AllEvents.FirstOrDefault(e => e.Key.FileName == Utils.GetFileNameWithExtension(filename)).Value;
+            string file = Utils.GetFileNameWithExtension(filename);
+            Event search = AllEvents.FirstOrDefault(e => e.Key.FileName == file).Value;
             if (search == null)
                 return;
             GUIPropertyManager.SetProperty("#Play.Current.Title", !string.IsNullOrEmpty(search.strEvent) ? search.strEvent : "");
