@@ -733,7 +733,7 @@ namespace MySportsPlugin
                             }
                         }
                     }
-                    var joinedResults = teamsInLeagues.Join(leagues, t => t.idLeague, l => l.idLeague, (t, l) => new j<SportsDBAPI.League, SportsDBAPI.Team>(l, t));
+                    var joinedResults = teamsInLeagues.Join(leagues, t => t.idLeague, l => l.idLeague, (t, l) => new Tuple<SportsDBAPI.League, SportsDBAPI.Team>(l, t));
                 }
                     
             }

@@ -7,7 +7,6 @@ using MediaPortal.GUI.Library;
 using MediaPortal.Player;
 using MySportsPlugin;
 using SportsDBAPI;
-using DateTimeMethods = MediaPortal.Util.DateTimeMethods;
 using MediaPortal.Configuration;
 using Action = MediaPortal.GUI.Library.Action;
 

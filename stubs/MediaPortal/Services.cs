@@ -61,10 +61,6 @@ namespace MediaPortal.Util
       return path.Substring(Math.Max(path.LastIndexOf('/'), path.LastIndexOf('\\')) + 1);
     }
   }
-
-  public class DateTimeMethods
-  {
-  }
 }
 
 namespace MediaPortal.Player
