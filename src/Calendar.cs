@@ -131,7 +131,7 @@ namespace MySportsPlugin
 					gEvent.Label = e.strLeague;
 					gEvent.Label2 = e.strEvent;
 					gEvent.IconImage = e.strSport + ".png";
-					gEvent.AlbumInfoTag = (SportsDBAPI.Event)e;
+					gEvent.AlbumInfoTag = e;
 					EventList.Add(gEvent);
 				}
 			}

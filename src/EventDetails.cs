@@ -167,7 +167,7 @@ namespace MySportsPlugin
                 {
                     var listItem = new GUIListItem();
                     listItem.Label = item;
-                    listItem.PinImage = "Goal.png";;
+                    listItem.PinImage = "Goal.png";
                     // The player name is the text after the last colon, with the "penalty" and
                     // "own" markers removed as whole words, e.g. "45':Smith penalty" gives "Smith"
                     // and "12':Owen Brown" stays "Owen Brown".
@@ -239,14 +239,14 @@ namespace MySportsPlugin
             string name = String.Empty;
 
 
-            if (controlId == (int)AwayEvents.GetID)
+            if (controlId == AwayEvents.GetID)
             {
                 // The tag holds the bare player name set in LoadEvents; a click on another control
                 // leaves the name empty.
                 name = AwayEvents.SelectedListItem.AlbumInfoTag as string;
             }
 
-            if (controlId == (int)HomeEvents.GetID)
+            if (controlId == HomeEvents.GetID)
             {
                 name = HomeEvents.SelectedListItem.AlbumInfoTag as string;
             }

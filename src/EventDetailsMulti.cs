@@ -153,9 +153,9 @@ namespace MySportsPlugin
             // indices. A row that is too short throws, and the catch logs it and stops at that
             // row, keeping the rows added so far.
             string[] data = item.Split(new string[] { "\t" }, StringSplitOptions.None);
-            int type = data.Count<string>();
+            int type = data.Count();
             GUIListItem result = new GUIListItem();
-            SportsDBAPI.Team team = teams.FirstOrDefault<SportsDBAPI.Team>(t => t.strTeam == ((type == 6) ? data[2] : data[3]));
+            SportsDBAPI.Team team = teams.FirstOrDefault(t => t.strTeam == ((type == 6) ? data[2] : data[3]));
             result.Label = this.GetDriver((type == 6) ? data[1] : data[2]);
             result.Label3 = data[0];
             result.Label2 = (type == 6) ? data[4] : data[5];
@@ -184,8 +184,8 @@ namespace MySportsPlugin
       string realRaw = raw.Replace(" jr.", "").Replace(" Jr.", "").Replace(" jr", "").Replace(" Jr", "");
       string[] parts = realRaw.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
       // Math.Max keeps names with fewer than two words from giving a negative start index.
-      int startIndex = Math.Max(parts.Count<string>() - 2, 0);
-      return String.Join(" ", parts, startIndex, parts.Count<string>() - startIndex);
+      int startIndex = Math.Max(parts.Count() - 2, 0);
+      return String.Join(" ", parts, startIndex, parts.Count() - startIndex);
     }
 
     protected override void OnPageDestroy(int new_windowId)
@@ -235,7 +235,7 @@ namespace MySportsPlugin
               MySportsPlugin.LevelName = "PlayerDetails";
 
               PlayerDetails playerDetails = (PlayerDetails)GUIWindowManager.GetWindow(87353);
-              SportsDBAPI.Player player = players.FirstOrDefault<SportsDBAPI.Player>();
+              SportsDBAPI.Player player = players.FirstOrDefault();
 
               if (player != null)
               {

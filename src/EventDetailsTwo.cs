@@ -152,13 +152,13 @@ namespace MySportsPlugin
         // Only the home goal string decides; a null card or away string counts as empty.
         if (EventDetails.CurrentType == EventDetails.EventType.Football && this.Event.strHomeGoalDetails != null)
         {
-          List<string> homeEvents = Event.strHomeGoalDetails.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> yellowEvents = (Event.strHomeYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> redEvents = (Event.strHomeRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> homeEvents = Event.strHomeGoalDetails.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+          List<string> yellowEvents = (Event.strHomeYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+          List<string> redEvents = (Event.strHomeRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-          List<string> awayEvents = (Event.strAwayGoalDetails ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> awayYellowEvents = (Event.strAwayYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-          List<string> awayRedEvents = (Event.strAwayRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+          List<string> awayEvents = (Event.strAwayGoalDetails ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+          List<string> awayYellowEvents = (Event.strAwayYellowCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+          List<string> awayRedEvents = (Event.strAwayRedCards ?? "").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
           // Home Team
           foreach (string item in homeEvents)
@@ -169,7 +169,7 @@ namespace MySportsPlugin
             // The text after the last colon is kept as the player name, e.g. "45':penalty Smith"
             // gives "Smith"; the markers go only as whole words. It is looked up by name when the
             // item is selected.
-            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault<string>(), @"\b(penalty|own)\b", "").Trim();
+            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault(), @"\b(penalty|own)\b", "").Trim();
             this.HomeEvents.Add(match);
           }
 
@@ -179,7 +179,7 @@ namespace MySportsPlugin
             match.Label = item;
             match.PinImage = "MySports\\YellowCard.png";
             // Cards carry no penalty or own-goal markers, so only trimming is needed.
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Trim();
+            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault().Trim();
             this.HomeEvents.Add(match);
           }
 
@@ -188,7 +188,7 @@ namespace MySportsPlugin
             GUIListItem match = new GUIListItem();
             match.Label = item;
             match.PinImage = "MySports\\RedCard.png";
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Trim();
+            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault().Trim();
             this.HomeEvents.Add(match);
           }
 
@@ -198,7 +198,7 @@ namespace MySportsPlugin
             GUIListItem match = new GUIListItem();
             match.Label = item;
             match.PinImage = "MySports\\Goal.png";
-            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault<string>(), @"\b(penalty|own)\b", "").Trim();
+            match.AlbumInfoTag = Regex.Replace(item.Split(new char[] { ':' }).LastOrDefault(), @"\b(penalty|own)\b", "").Trim();
             this.AwayEvents.Add(match);
           }
 
@@ -207,7 +207,7 @@ namespace MySportsPlugin
             GUIListItem match = new GUIListItem();
             match.Label = item;
             match.PinImage = "MySports\\YellowCard.png";
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Trim();
+            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault().Trim();
             this.AwayEvents.Add(match);
           }
 
@@ -216,7 +216,7 @@ namespace MySportsPlugin
             GUIListItem match = new GUIListItem();
             match.Label = item;
             match.PinImage = "MySports\\RedCard.png";
-            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault<string>().Trim();
+            match.AlbumInfoTag = item.Split(new char[] { ':' }).LastOrDefault().Trim();
             this.AwayEvents.Add(match);
           }
         }
@@ -270,7 +270,7 @@ namespace MySportsPlugin
           // 87353 is the PlayerDetails window. Its fields are set before activation so its
           // OnPageLoad can read them.
           PlayerDetails playerDetails = (PlayerDetails)GUIWindowManager.GetWindow(87353);
-          SportsDBAPI.Player selectedPlayer = players.FirstOrDefault<SportsDBAPI.Player>();
+          SportsDBAPI.Player selectedPlayer = players.FirstOrDefault();
 
           if (selectedPlayer != null)
           {

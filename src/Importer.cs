@@ -139,8 +139,8 @@ namespace MySportsPlugin
                     var team1 = match.Groups["Team1"].Value;
                     var team2 = match.Groups["Team2"].Value;
                     var strEvent = match.Groups["Event"].Value;
-                    var strFilename1 = null as string;
-                    var strFilename2 = null as string;
+                    string strFilename1 = null;
+                    string strFilename2 = null;
                     // Both names are built only when league, day and Team1 are present. Otherwise
                     // they stay null and the searches below are replaced by empty lists.
                     if (!string.IsNullOrEmpty(league) && !string.IsNullOrEmpty(day) && !string.IsNullOrEmpty(team1))

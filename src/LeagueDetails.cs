@@ -77,7 +77,7 @@ namespace MySportsPlugin
 					gEvent = new GUIListItem();
 					gEvent.Label = e.strEvent;
 					gEvent.Label2 = e.strDate;
-					gEvent.AlbumInfoTag = e as SportsDBAPI.Event;
+					gEvent.AlbumInfoTag = e;
 					List.Add(gEvent);
 				}
 			}
@@ -105,7 +105,7 @@ namespace MySportsPlugin
 					gEvent = new GUIListItem();
 					gEvent.Label = e.strEvent;
 					gEvent.Label2 = String.Format("{0}-{1}", e.intHomeScore, e.intAwayScore);
-					gEvent.AlbumInfoTag = e as SportsDBAPI.Event;
+					gEvent.AlbumInfoTag = e;
 					List.Add(gEvent);
 				}
 			}

@@ -70,8 +70,8 @@ namespace MySportsPlugin
                 item.Label3 = match.HomeGoals + " : " + match.AwayGoals;
                 // Each badge costs one team lookup, two per match, which can slow loading of long
                 // lists.
-                item.PinImage = MySportsPlugin.GetLocalImage(api.LookupTeam((Convert.ToInt32(match.HomeTeam_Id))).strTeamBadge);
-                item.IconImage = MySportsPlugin.GetLocalImage(api.LookupTeam((Convert.ToInt32(match.AwayTeam_Id))).strTeamBadge);
+                item.PinImage = MySportsPlugin.GetLocalImage(api.LookupTeam(Convert.ToInt32(match.HomeTeam_Id)).strTeamBadge);
+                item.IconImage = MySportsPlugin.GetLocalImage(api.LookupTeam(Convert.ToInt32(match.AwayTeam_Id)).strTeamBadge);
                 // The whole match record is kept on the item for later use.
                 item.AlbumInfoTag = match;
                 ScoresList.Add(item);

@@ -134,7 +134,7 @@ namespace MySportsPlugin
                 g_Player.PlayBackStarted += new g_Player.StartedHandler(OnPlaybackStarted);
                 g_Player.PlayBackEnded += new g_Player.EndedHandler(OnPlayBackEnded);
                 g_Player.PlayBackStopped += new g_Player.StoppedHandler(OnPlayBackStopped);
-                g_Player.Play((Path.Combine(file.Path, file.FileName)));
+                g_Player.Play(Path.Combine(file.Path, file.FileName));
                 // Only video switches to the fullscreen window; audio plays without leaving this
                 // screen.
                 if (Utils.VideoExtensions.Contains(GetExtension(file.FileName)))
@@ -209,7 +209,7 @@ namespace MySportsPlugin
 
         public override void OnAction(MediaPortal.GUI.Library.Action action)
         {
-            switch ((MediaPortal.GUI.Library.Action.ActionType)action.wID)
+            switch (action.wID)
             {
                 default:
                     break;
