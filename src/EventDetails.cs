@@ -100,9 +100,6 @@ namespace MySportsPlugin
         {
             LoadEvents();
 
-
-            var api = new SportsDBAPI.SportsDBAPI();
-
             // Badges are only looked up when the home team id is present; the away id is assumed
             // present with it and must be numeric, or Convert.ToInt32 throws.
             if (!string.IsNullOrEmpty(Event.idHomeTeam))

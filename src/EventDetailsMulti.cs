@@ -79,8 +79,6 @@ namespace MySportsPlugin
     {
       ClearSkinProperties();
 
-      SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
-
       // Get the event description
       if (!string.IsNullOrEmpty(this.Event.strDescriptionEN))
       {

@@ -25,9 +25,6 @@ namespace MySportsPlugin
     [SkinControlAttribute(58)]
     protected GUITextScrollUpControl EventDescription = null;
 
-    /// <summary>
-    /// A local api in OnPageLoad shadows this static instance; only OnClicked uses this one.
-    /// </summary>
     public static SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
     public string PrettySeason
     {
@@ -86,8 +83,6 @@ namespace MySportsPlugin
       // Cleared first so that values from a previously shown event never linger when this event
       // lacks a field.
       ClearSkinProperties();
-
-      SportsDBAPI.SportsDBAPI api = new SportsDBAPI.SportsDBAPI();
 
       // Get the event description
       if (!string.IsNullOrEmpty(this.Event.strDescriptionEN))
