@@ -73,9 +73,9 @@ namespace MySportsPlugin
 
         public void StartImport()
         {
-            // The wait cursor is shown only while this window (87359, the GetID value) is active.
+            // The wait cursor is shown only while this window is active.
             // The completion handler hides it under the same test.
-            if (GUIWindowManager.ActiveWindow == 87359)
+            if (GUIWindowManager.ActiveWindow == GetID)
             {
                 GUIWaitCursor.Init();
                 GUIWaitCursor.Show();
@@ -97,7 +97,7 @@ namespace MySportsPlugin
                 Log.Error(e.Error);
             // The list is only refreshed when the importer window is showing. Otherwise it is
             // rebuilt later in OnPageLoad.
-            if (GUIWindowManager.ActiveWindow == 87359)
+            if (GUIWindowManager.ActiveWindow == GetID)
             {
                 LoadLocalFiles();
                 GUIWaitCursor.Hide();
@@ -393,10 +393,10 @@ namespace MySportsPlugin
                 if (!string.IsNullOrEmpty(ef.idEvent))
                 {
                     //Show Event Details
-                    var details = (EventDetails)GUIWindowManager.GetWindow(87356);
+                    var details = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
                     EventDetails.Event = api.LookupEvent(Convert.ToInt32(ef.idEvent));
                     details.EventId = ef.idEvent;
-                    GUIWindowManager.ActivateWindow(87356);
+                    GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
                 }
                 
                 // Several stored options offer a pick list. Otherwise the user walks through a

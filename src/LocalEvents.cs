@@ -172,10 +172,10 @@ namespace MySportsPlugin
                         PlayFile(ef);
                         break;
                     case "Event Details":
-                        EventDetails ed = (EventDetails)GUIWindowManager.GetWindow(87356);
+                        EventDetails ed = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
                         EventDetails.Event = e;
                         ed.EventId = e.idEvent;
-                        GUIWindowManager.ActivateWindow(87356);
+                        GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
                         break;
                     case "Send to Importer":
                         // The file record is removed before the importer starts, so the importer

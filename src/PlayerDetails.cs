@@ -123,10 +123,10 @@ namespace MySportsPlugin
                 {
                     Event e = EventsList.SelectedListItem.AlbumInfoTag as Event;
                     MySportsPlugin.LevelName = "EventDetails";
-                    EventDetails ed = (EventDetails)GUIWindowManager.GetWindow(87356);
+                    EventDetails ed = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
                     EventDetails.Event = e;
                     ed.EventId = e.idEvent;
-                    GUIWindowManager.ActivateWindow(87356);
+                    GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
                 }
                 if (View == "Table")
                 {
@@ -136,10 +136,10 @@ namespace MySportsPlugin
                     {
                         Team team = api.LookupTeam(Convert.ToInt32(t.teamid));
                         MySportsPlugin.LevelName = "TeamDetails";
-                        TeamDetails td = (TeamDetails)GUIWindowManager.GetWindow(87355);
+                        TeamDetails td = (TeamDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.TeamDetails);
                         td.team = team;
                         td.TeamId = team.idTeam;
-                        GUIWindowManager.ActivateWindow(87355);
+                        GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.TeamDetails);
                     }
                 }
             }

@@ -234,10 +234,10 @@ namespace MySportsPlugin
                             MySportsPlugin.LevelName = "EventDetails";
                             // Event and EventId are set before ActivateWindow so the event page
                             // has them when it loads.
-                            EventDetails df = (EventDetails)GUIWindowManager.GetWindow(87356);
+                            EventDetails df = (EventDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.EventDetails);
                             EventDetails.Event = selectedEvent;
                             df.EventId = selectedEvent.idEvent;
-                            GUIWindowManager.ActivateWindow(87356);
+                            GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.EventDetails);
                         }
                         break;
                     case "Table":
@@ -254,10 +254,10 @@ namespace MySportsPlugin
                             MySportsPlugin.LevelName = "TeamDetails";
                             // This window's own instance is reused. team and TeamId are set before
                             // ActivateWindow because OnPageLoad reads them.
-                            TeamDetails td = (TeamDetails)GUIWindowManager.GetWindow(87355);
+                            TeamDetails td = (TeamDetails)GUIWindowManager.GetWindow((int)SportsDBAPI.Window.TeamDetails);
                             td.team = tm;
                             td.TeamId = tm.idTeam;
-                            GUIWindowManager.ActivateWindow(87355);
+                            GUIWindowManager.ActivateWindow((int)SportsDBAPI.Window.TeamDetails);
                         }
                         break;
 
