@@ -151,21 +151,21 @@ namespace MySportsPlugin
 			}
 			for (int i = 1; i <= DateTime.DaysInMonth(Year, Month); i++)
 			{
-				var items = new GUIListItem();
-				items.Label = i.ToString();
+				var item = new GUIListItem();
+				item.Label = i.ToString();
 				if (i == DateTime.Now.Day)
 				{
 					if (Month == DateTime.Now.Month)
 					{
 						if (Year == DateTime.Now.Year)
 						{
-							items.IconImage = "tvguide_record_button.png";
-							items.IconImageBig = "tvguide_record_button.png";
-							items.PinImage = "tvguide_record_button.png";
+							item.IconImage = "tvguide_record_button.png";
+							item.IconImageBig = "tvguide_record_button.png";
+							item.PinImage = "tvguide_record_button.png";
 						}
 					}
 				}
-				CalendarFacade.Add(items);
+				CalendarFacade.Add(item);
 			}
 
 			GUIPropertyManager.SetProperty("#MySports.Calendar.Month", new DateTime(Year, Month, 1).ToString("MMMM"));
@@ -270,10 +270,10 @@ namespace MySportsPlugin
 			}
 			else
 			{
-				GUIDialogOK dlgYesNo = (GUIDialogOK)GUIWindowManager.GetWindow((int)Window.WINDOW_DIALOG_OK);
-				dlgYesNo.SetHeading("Error");
-				dlgYesNo.SetLine(1, "Select sports first!");
-				dlgYesNo.DoModal(GUIWindowManager.ActiveWindow);
+				GUIDialogOK dlgOk = (GUIDialogOK)GUIWindowManager.GetWindow((int)Window.WINDOW_DIALOG_OK);
+				dlgOk.SetHeading("Error");
+				dlgOk.SetLine(1, "Select sports first!");
+				dlgOk.DoModal(GUIWindowManager.ActiveWindow);
 			}
 		}
 	}

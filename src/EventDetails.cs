@@ -298,23 +298,23 @@ namespace MySportsPlugin
         /// that is not two consecutive years, or that reads as a year such as "2021", is returned
         /// as is, and a non-numeric first four characters throws.
         /// </summary>
-        string ConvertSeason(string p)
+        string ConvertSeason(string season)
         {
-            string season1 = p.Substring(0, 2);
-            string season2 = p.Substring(2, 2);
-            if (season1 != "19" && season1 != "20" && Convert.ToInt32(season2) == (Convert.ToInt32(season1) + 1) % 100)
+            string firstYear = season.Substring(0, 2);
+            string secondYear = season.Substring(2, 2);
+            if (firstYear != "19" && firstYear != "20" && Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
             {
-                if (season1 == "99")
+                if (firstYear == "99")
                     return "1999-2000";
-                if (Convert.ToInt32(season2) < 50)
+                if (Convert.ToInt32(secondYear) < 50)
                 {
-                    return String.Format("20{0}-20{1}", season1, season2);
+                    return String.Format("20{0}-20{1}", firstYear, secondYear);
                 }
                 else
-                    return String.Format("19{0}-19{1}", season1, season2);
+                    return String.Format("19{0}-19{1}", firstYear, secondYear);
             }
             else
-                return p;
+                return season;
         }
 
     #endregion

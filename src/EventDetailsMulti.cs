@@ -269,15 +269,15 @@ namespace MySportsPlugin
     /// "9900" gives "1999-2000"; codes that are not consecutive, and years such as "2021", are
     /// returned as they are.
     /// </summary>
-    private string ConvertSeason(string p)
+    private string ConvertSeason(string season)
     {
-      if (p == null || p.Length < 4)
+      if (season == null || season.Length < 4)
       {
-        return p;
+        return season;
       }
 
-      string firstYear = p.Substring(0, 2);
-      string secondYear = p.Substring(2, 2);
+      string firstYear = season.Substring(0, 2);
+      string secondYear = season.Substring(2, 2);
 
       if (firstYear != "19" && firstYear != "20" && Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
       {
@@ -296,7 +296,7 @@ namespace MySportsPlugin
       }
       else
       {
-        return p;
+        return season;
       }
     }
 

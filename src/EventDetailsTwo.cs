@@ -300,15 +300,15 @@ namespace MySportsPlugin
     /// whose two halves are not consecutive years, or that read as a year such as "2021", come
     /// back unchanged; a non-numeric prefix throws.
     /// </summary>
-    private string ConvertSeason(string p)
+    private string ConvertSeason(string season)
     {
-      if (p == null || p.Length < 4)
+      if (season == null || season.Length < 4)
       {
-        return p;
+        return season;
       }
 
-      string firstYear = p.Substring(0, 2);
-      string secondYear = p.Substring(2, 2);
+      string firstYear = season.Substring(0, 2);
+      string secondYear = season.Substring(2, 2);
 
       // "9900" passes this test too, as 0 follows 99 across the century, and gives "1999-2000".
       if (firstYear != "19" && firstYear != "20" && Convert.ToInt32(secondYear) == (Convert.ToInt32(firstYear) + 1) % 100)
@@ -328,7 +328,7 @@ namespace MySportsPlugin
       }
       else
       {
-        return p;
+        return season;
       }
     }
 

@@ -619,17 +619,17 @@ namespace MySportsPlugin
             var eventValue = dlg.SelectedLabelText;
             // The event is taken by position, not by label, so two events with the same name still
             // resolve to the one picked.
-            var eevent = dlg.SelectedId < 1 ? null : events[dlg.SelectedId - 1];
+            var selectedEvent = dlg.SelectedId < 1 ? null : events[dlg.SelectedId - 1];
 
             //Select the Event & add to Database
             if (!string.IsNullOrEmpty(eventValue))
             {
-                if (eevent == null) return;
+                if (selectedEvent == null) return;
                 var ef = selected.AlbumInfoTag as EventFile;
-                 selected.Label2 += " | " + eevent.dateEvent + " | " + eventValue;
-                 ef.idEvent = eevent.idEvent;
+                 selected.Label2 += " | " + selectedEvent.dateEvent + " | " + eventValue;
+                 ef.idEvent = selectedEvent.idEvent;
                  ef.status = Status.Approved;
-                db.AddEvent(eevent);
+                db.AddEvent(selectedEvent);
                 db.AddFile(ef);
                 selected.IconImage = "mysports_done.png";
                 item_OnItemSelected(selected, LocalFiles);   
@@ -641,8 +641,8 @@ namespace MySportsPlugin
         {
             var leagues = api.AllLeagues();
             var newLeagues = new List<SportsDBAPI.League>();
-            var l2leagues = leagues.Where(l => l.strLeague.Contains(league));
-            newLeagues.AddRange(l2leagues);
+            var matchingLeagues = leagues.Where(l => l.strLeague.Contains(league));
+            newLeagues.AddRange(matchingLeagues);
 
             return newLeagues;
         }

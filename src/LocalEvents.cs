@@ -74,17 +74,17 @@ namespace MySportsPlugin
                 item.MusicTag = kvp.Key;
                 item.IsPlayed = kvp.Key.Watched;
                 item.PinImage = kvp.Key.Watched ? "Logos\\Watched.png" : "Logos\\Watched_no.png";
-                item.OnItemSelected += new GUIListItem.ItemSelectedHandler(i_OnItemSelected);
+                item.OnItemSelected += new GUIListItem.ItemSelectedHandler(item_OnItemSelected);
                 LocalEventsList.Add(item);
             }
             // Fills the properties and fanart for the first highlighted item; an empty list has
             // none.
             if (LocalEventsList.SelectedListItem != null)
-                i_OnItemSelected(LocalEventsList.SelectedListItem, LocalEventsList);
+                item_OnItemSelected(LocalEventsList.SelectedListItem, LocalEventsList);
             base.OnPageLoad();
         }
 
-        void i_OnItemSelected(GUIListItem item, GUIControl parent)
+        void item_OnItemSelected(GUIListItem item, GUIControl parent)
         {
             UpdateProperties(item);  
             Event e = item.AlbumInfoTag as Event;

@@ -524,13 +524,13 @@ namespace MySportsPlugin
     /// </summary>
     public static void SetFanart(string[] files, int count)
     {
-      List<string> files1 = new List<string>();
+      List<string> nonEmptyFiles = new List<string>();
       int j = 0;
       foreach (var item in files)
       {
         if (!String.IsNullOrEmpty(item))
         {
-          files1.Add(item);
+          nonEmptyFiles.Add(item);
           j++;
         }
       }
@@ -543,7 +543,7 @@ namespace MySportsPlugin
       
        Random rnd = new Random();
        // Random.Next has an exclusive upper bound, so the index falls in 0..j-1.
-       SetFanart(files1[rnd.Next(0, j)]);
+       SetFanart(nonEmptyFiles[rnd.Next(0, j)]);
     }
 
   }
